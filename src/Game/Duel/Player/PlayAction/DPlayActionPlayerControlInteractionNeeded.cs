@@ -1,0 +1,3 @@
+namespace Assets.Scripts.Game.Duel.Player.PlayAction
+{
+}
