@@ -12,7 +12,7 @@ namespace Assets.Scripts.Game.Duel.Player
     /// Shows a token's aim line toward the nearest likely enemy, resolves which enemy a ranged shot
     /// would hit, and plays the projectile animation.
     /// </summary>
-    public class DTokenRangedAttackControl : MonoBehaviourBase
+    public partial class DTokenRangedAttackControl : MonoBehaviourBase
     {
         [SerializeField]
         private LineRenderer[] targetLines;
@@ -103,7 +103,7 @@ namespace Assets.Scripts.Game.Duel.Player
         private void LateUpdate()
         {
             // During setup no aim line is updated, so the lines keep whatever state they last had.
-            if (gameManager.CurrentPhase == DGameManager.EPhase.Setup)
+            if (gameManager.CurrentPhase == DGameManager.Phase.Preparation)
             {
                 return;
             }

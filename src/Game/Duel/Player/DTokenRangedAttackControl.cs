@@ -7,7 +7,7 @@ namespace Assets.Scripts.Game.Duel.Player {
 	/// <summary>
 	/// Holds the owning token for ranged attacks; no behaviour of its own yet.
 	/// </summary>
-	public class DTokenRangedAttackControl : MonoBehaviourBase {
+	public partial class DTokenRangedAttackControl : MonoBehaviourBase {
 
 		#region Serialized Fields
 
@@ -28,10 +28,6 @@ namespace Assets.Scripts.Game.Duel.Player {
 		#endregion
 
 		#region Initialization
-
-		private void Awake() {
-			token = GetComponent<DPlayerToken>();
-		}
 
 		#endregion
 

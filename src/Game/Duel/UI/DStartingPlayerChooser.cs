@@ -1,3 +1,4 @@
+using Assets.Scripts.Game.Duel.Player;
 using Assets.Scripts.Gui;
 using Assets.Scripts.HelperBehaviours;
 using DG.Tweening;

@@ -1,4 +1,5 @@
 using Assets.Scripts.Data;
+using Assets.Scripts.Helper;
 using Assets.Scripts.HelperBehaviours;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using Assets.Scripts.Data;
 using Assets.Scripts.Game.Duel.UI;
 using Assets.Scripts.HelperBehaviours;
-using DG.Tweening.Core;
+using DG.Tweening;
 using System.Linq;
 using UnityEngine;
 
