@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Host;
+using Tracker;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// Runs the host's scenes as the program does, with a fixed frame time, a seeded random and
+    /// the screen's lines collected; the tracker stand-in's sender talks to the scene on a port
+    /// of the test's own.
+    /// </summary>
+    public sealed class TestHost : IDisposable
+    {
+        public const float FrameTime = 1 / 60f;
+
+        private readonly StringWriter output = new StringWriter();
+
+        public TestHost(int port)
+        {
+            Engine.Reset();
+            Engine.Output = output;
+            UnityEngine.Random.seed = 1;
+            Scenes.TuioPort = port;
+            Scenes.Register();
+            Engine.LoadLevelNow(0);
+            Tracker = new TuioSender(port);
+        }
+
+        public TuioSender Tracker { get; private set; }
+
+        public string Output
+        {
+            get { return output.ToString(); }
+        }
+
+        public void Step(int frames = 1)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                Engine.Step(FrameTime);
+            }
+        }
+
+        public void Seconds(float seconds)
+        {
+            Step((int)Math.Ceiling(seconds / FrameTime));
+        }
+
+        /// <summary>
+        /// Sends the tracker's table and steps frames until the client has passed it on, as
+        /// loopback UDP arrives on another thread.
+        /// </summary>
+        public void Send(Func<bool> until = null, int maxFrames = 120)
+        {
+            Tracker.SendFrame(FrameTime);
+            for (int i = 0; i < maxFrames; i++)
+            {
+                Thread.Sleep(5);
+                Step();
+                if (until == null ? i >= 2 : until())
+                {
+                    return;
+                }
+            }
+        }
+
+        public T[] Find<T>() where T : UnityEngine.Object
+        {
+            return UnityEngine.Object.FindObjectsOfType<T>();
+        }
+
+        public void Dispose()
+        {
+            Tracker.Dispose();
+            Engine.Reset();
+        }
+    }
+}
