@@ -1,8 +1,11 @@
 // Part of the host: the scenes, built in code from the project's components in place of the engine's scene files.
-// Art is a blank placeholder: no sprite images, no sound data, default fonts.
+// Art is a blank placeholder: no sprite images, no sound data, default fonts. The camera shows 17.8 x 10 world units.
 using Assets.Scripts.General;
 using Assets.Scripts.Gui;
+using Assets.Scripts.Helper;
+using Assets.Scripts.Input;
 using TouchScript;
+using TouchScript.Gestures;
 using UnityEngine;
 using static Host.Inspector;
 
@@ -11,6 +14,13 @@ namespace Host
     public static class Scenes
     {
         /// <summary>
+        /// The id of the menu marker, in the menu and in the games.
+        /// </summary>
+        public const int MenuMarkerId = 50;
+
+        public static readonly string[] Games = { "FingerFlicking", "Duel", "Spaceship" };
+
+        /// <summary>
         /// The UDP port on which the scenes' TUIO clients listen.
         /// </summary>
         public static int TuioPort = 3333;
@@ -18,11 +28,33 @@ namespace Host
         public static void Register()
         {
             Engine.RegisterScene("Menu", BuildMenu);
+            foreach (string game in Games)
+            {
+                Engine.RegisterScene(game, BuildCommon);
+            }
         }
 
         private static void BuildMenu()
         {
             BuildCommon();
+            GameObject menuMarker = Prefab("MenuMarker", prefab =>
+            {
+                Add<MarkerObject>(prefab, "possibleMarkerIds", new[] { MenuMarkerId }, "unique", true);
+                GameObject buttons = Create("Buttons", prefab.transform);
+                for (int i = 0; i < Games.Length; i++)
+                {
+                    for (int version = 0; version < 2; version++)
+                    {
+                        string label = Games[i] + (version == 1 ? " (touch)" : string.Empty);
+                        GameObject button = Button(label, buttons.transform, new Vector3(-2.6f + 2.6f * i, 1.6f + 1.3f * version, 0));
+                        Add<MainMenuMarkerButton>(button, "sceneName", Games[i], "touchVersion", version == 1);
+                    }
+                }
+                Add<MenuMarker>(prefab, "visibleObjectsWhenLyingStill", new[] { buttons });
+            });
+            MarkerObject menuMarkerObject = menuMarker.GetComponent<MarkerObject>();
+            AddMarkerManager(menuMarkerObject);
+            Add<MenuMarkerZone>(Create("MenuMarkerZone"), "markers", new[] { menuMarkerObject });
         }
 
         /// <summary>
@@ -45,7 +77,51 @@ namespace Host
             Add<ScreenManager>(managers);
             Add<GuiManager>(managers);
             GameObject overlay = Create("Overlay", managers.transform, new Vector3(0, 0, -1));
+            Add<MeshRenderer>(overlay).material.color = new Color(0, 0, 0, 0.6f);
             Add<Overlay>(managers, "overlay", overlay);
+        }
+
+        /// <summary>
+        /// The marker manager, fed by the TUIO tracker, with its error labels and the indicator of a
+        /// persistent marker that is continuously lost.
+        /// </summary>
+        private static MarkerManager AddMarkerManager(params MarkerObject[] markerPrefabs)
+        {
+            GameObject managerObject = Create("MarkerManager");
+            TuioMarkerManagerFeed feed = Add<TuioMarkerManagerFeed>(managerObject, "port", TuioPort);
+            GameObject notRecognized = Prefab("MarkerNotRecognized", prefab =>
+            {
+                Add<TextMesh>(prefab).text = "Marker not recognized";
+                Add<MeshRenderer>(prefab);
+            });
+            return Add<MarkerManager>(managerObject, "feed", feed, "markerPrefabs", markerPrefabs,
+                "persistentMarkerContinuouslyNotRecognizedPrefab", notRecognized,
+                "unknownMarkerIdErrorObjectPrefab", ErrorLabel("UnknownMarkerIdError"),
+                "duplicateUniqueMarkerErrorObjectPrefab", ErrorLabel("DuplicateUniqueMarkerError"),
+                "notAcceptedMarkerErrorObjectPrefab", ErrorLabel("NotAcceptedMarkerError"));
+        }
+
+        private static MarkerErrorObject ErrorLabel(string name)
+        {
+            return Prefab(name, prefab => Add<MarkerErrorObject>(prefab, "alwaysShowDebugInfo", true, "anchor", UnityHelper.AnchorCenter))
+                .GetComponent<MarkerErrorObject>();
+        }
+
+        /// <summary>
+        /// A timed touch button with its face and its label.
+        /// </summary>
+        private static GameObject Button(string label, Transform parent, Vector3 position)
+        {
+            GameObject button = Create(label, parent, position);
+            Add<MeshRenderer>(button);
+            Add<BoxCollider2D>(button).size = new Vector2(2.4f, 1.1f);
+            Add<PressGesture>(button);
+            Add<ReleaseGesture>(button);
+            Add<TimedTouchButton>(button);
+            GameObject text = Create("Label", button.transform, new Vector3(0, 0, -0.1f));
+            Add<TextMesh>(text).text = label;
+            Add<MeshRenderer>(text);
+            return button;
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Tests
     public class StartTests
     {
         [Fact]
-        public void MenuLoadsAndKeysRestartTouchAndQuit()
+        public void MenuLoadsAndKeysRestartTouchAndQuitInEveryScene()
         {
             using (TestHost host = new TestHost(3401))
             {
@@ -23,6 +23,12 @@ namespace Tests
                 Assert.True(original == null);
                 Assert.Equal("TouchManager(Clone)", replacement.name);
                 Assert.False(Engine.QuitRequested);
+
+                Application.LoadLevel("Duel");
+                host.Step();
+                Engine.QueueKey(KeyCode.F9);
+                host.Step();
+                Assert.Equal("TouchManager(Clone)", host.Find<TouchManager>().Single().name);
 
                 Engine.QueueKey(KeyCode.Escape);
                 host.Step();

@@ -71,6 +71,15 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// Where a world point lies on the table, as the tracker gives it: 0 to 1 with y down.
+        /// </summary>
+        public Vector2 ToTuio(Vector3 world)
+        {
+            Vector3 screen = Camera.main.WorldToScreenPoint(world);
+            return new Vector2(screen.x / Screen.width, 1 - screen.y / Screen.height);
+        }
+
         public T[] Find<T>() where T : UnityEngine.Object
         {
             return UnityEngine.Object.FindObjectsOfType<T>();

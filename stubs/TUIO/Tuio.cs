@@ -159,6 +159,7 @@ namespace TUIO
             private readonly Dictionary<long, TuioCursor> cursors = new Dictionary<long, TuioCursor>();
             private readonly Dictionary<string, List<object[]>> pendingSets = new Dictionary<string, List<object[]>>();
             private readonly Dictionary<string, List<long>> pendingAlive = new Dictionary<string, List<long>>();
+            private volatile bool closed;
 
             public Receiver(int port)
             {
@@ -168,13 +169,14 @@ namespace TUIO
 
             public void Close()
             {
+                closed = true;
                 socket.Close();
             }
 
             private void Listen()
             {
                 IPEndPoint remote = new IPEndPoint(IPAddress.Any, 0);
-                while (true)
+                while (!closed)
                 {
                     byte[] packet;
                     try
@@ -182,6 +184,11 @@ namespace TUIO
                         packet = socket.Receive(ref remote);
                     }
                     catch (Exception)
+                    {
+                        return;
+                    }
+                    // A socket closed while receiving may hand back an empty packet.
+                    if (closed)
                     {
                         return;
                     }

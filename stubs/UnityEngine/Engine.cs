@@ -314,6 +314,9 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Wakes the active behaviours of a hierarchy that came into the scene, and shows its texts.
+        /// </summary>
         private static void WakeHierarchy(GameObject gameObject)
         {
             foreach (Transform t in gameObject.transform.SelfAndDescendants())
@@ -324,6 +327,22 @@ namespace UnityEngine
                     {
                         Wake(behaviour);
                     }
+                }
+            }
+            ShowTexts(gameObject);
+        }
+
+        private static void ShowTexts(GameObject gameObject)
+        {
+            foreach (TextMesh textMesh in gameObject.GetComponentsInChildren<TextMesh>(true))
+            {
+                if (textMesh.gameObject.activeInHierarchy)
+                {
+                    textMesh.Show();
+                }
+                else
+                {
+                    textMesh.shown = null;
                 }
             }
         }
@@ -351,7 +370,7 @@ namespace UnityEngine
             foreach (MonoBehaviour behaviour in gameObject.GetComponentsInChildren<MonoBehaviour>(true))
             {
                 bool now = behaviour.IsActiveAndEnabled;
-                if (before.Contains(behaviour) && !now)
+                if (before.Contains(behaviour) && !now && behaviour.awoken)
                 {
                     Send(behaviour, "OnDisable");
                 }
@@ -360,6 +379,7 @@ namespace UnityEngine
                     Wake(behaviour);
                 }
             }
+            ShowTexts(gameObject);
         }
 
         internal static void EnabledChanged(Behaviour target, bool wasActive)
@@ -552,7 +572,7 @@ namespace UnityEngine
                 bool engineType = type.Assembly == typeof(Engine).Assembly;
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsNotSerialized || field.IsInitOnly || typeof(Delegate).IsAssignableFrom(field.FieldType))
+                    if (field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsInitOnly || typeof(Delegate).IsAssignableFrom(field.FieldType))
                     {
                         continue;
                     }

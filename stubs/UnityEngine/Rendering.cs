@@ -102,11 +102,17 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Prints "text path: text" when the text of an active text mesh changes.
+    /// Prints "text path: text" when the text of an active text mesh changes, and when it comes into view.
     /// </summary>
     public class TextMesh : Component
     {
         private string content = string.Empty;
+
+        /// <summary>
+        /// The text last printed, or null while out of view.
+        /// </summary>
+        [NonSerialized]
+        internal string shown;
 
         public Color color { get; set; } = Color.white;
         public int fontSize { get; set; }
@@ -116,17 +122,27 @@ namespace UnityEngine
             get { return content; }
             set
             {
-                if (value != content && gameObject.activeInHierarchy)
-                {
-                    string path = name;
-                    for (Transform t = transform.parent; t != null; t = t.parent)
-                    {
-                        path = t.name + "/" + path;
-                    }
-                    Engine.Print(string.Format("text {0}: {1}", path, value));
-                }
                 content = value;
+                if (gameObject.activeInHierarchy)
+                {
+                    Show();
+                }
             }
+        }
+
+        internal void Show()
+        {
+            if (string.IsNullOrEmpty(content) || content == shown)
+            {
+                return;
+            }
+            shown = content;
+            string path = name;
+            for (Transform t = transform.parent; t != null; t = t.parent)
+            {
+                path = t.name + "/" + path;
+            }
+            Engine.Print(string.Format("text {0}: {1}", path, content));
         }
     }
 

@@ -1,0 +1,73 @@
+using System.Linq;
+using Assets.Scripts.General;
+using Assets.Scripts.Gui;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class MenuTests
+    {
+        private static Transform MenuButton(TestHost host, string name)
+        {
+            return host.Find<MenuMarker>().Single().GetComponentsInChildren<Transform>(true).Single(t => t.name == name);
+        }
+
+        private static void PutMenuMarkerDown(TestHost host)
+        {
+            host.Tracker.SetMarker(1, 50, 0.5f, 0.7f, 0);
+            host.Send(() => host.Find<MenuMarker>().Length == 1);
+            host.Seconds(0.4f);
+            host.Send();
+        }
+
+        [Fact]
+        public void StillMenuMarkerShowsButtonsAndAHeldButtonLoadsItsGame()
+        {
+            using (TestHost host = new TestHost(3411))
+            {
+                PutMenuMarkerDown(host);
+                Assert.Contains("text MenuMarker(Clone)/Buttons/Spaceship (touch)/Label: Spaceship (touch)", host.Output);
+                Transform button = MenuButton(host, "Spaceship (touch)");
+                Assert.True(button.gameObject.activeInHierarchy);
+
+                host.Tracker.SetMarker(1, 50, 0.55f, 0.7f, 0);
+                host.Send(() => !button.gameObject.activeInHierarchy);
+                Assert.False(button.gameObject.activeInHierarchy);
+                host.Seconds(0.4f);
+                host.Send();
+                Assert.True(button.gameObject.activeInHierarchy);
+
+                Vector2 touch = host.ToTuio(button.position);
+                host.Tracker.SetTouch(1, touch.x, touch.y);
+                host.Send();
+                host.Seconds(1.1f);
+                Assert.Contains("scene Spaceship", host.Output);
+                Assert.True(GeneralGameSettings.Instance.TouchScreenVersion);
+            }
+        }
+
+        [Fact]
+        public void ButtonLiftedEarlyLoadsNothingAndGetsItsAlphaBack()
+        {
+            using (TestHost host = new TestHost(3412))
+            {
+                PutMenuMarkerDown(host);
+                Transform button = MenuButton(host, "Duel");
+                Renderer face = button.GetComponent<Renderer>();
+                Vector2 touch = host.ToTuio(button.position);
+                host.Tracker.SetTouch(1, touch.x, touch.y);
+                host.Send();
+                host.Seconds(0.5f);
+                Assert.InRange(face.material.color.a, 0.3f, 0.7f);
+
+                host.Tracker.ReleaseTouch(1);
+                host.Send();
+                host.Seconds(1);
+                Assert.Equal(1, face.material.color.a);
+                Assert.DoesNotContain("scene Duel", host.Output);
+                Assert.Equal(0, Application.loadedLevel);
+            }
+        }
+    }
+}
