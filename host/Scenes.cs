@@ -1,5 +1,7 @@
 // Part of the host: the scenes, built in code from the project's components in place of the engine's scene files.
 // Art is a blank placeholder: no sprite images, no sound data, default fonts. The camera shows 17.8 x 10 world units.
+using System.Reflection;
+using Assets.Scripts.Audio;
 using Assets.Scripts.General;
 using Assets.Scripts.Gui;
 using Assets.Scripts.Helper;
@@ -28,10 +30,9 @@ namespace Host
         public static void Register()
         {
             Engine.RegisterScene("Menu", BuildMenu);
-            foreach (string game in Games)
-            {
-                Engine.RegisterScene(game, BuildCommon);
-            }
+            Engine.RegisterScene("FingerFlicking", FingerFlickingScene.Build);
+            Engine.RegisterScene("Duel", BuildCommon);
+            Engine.RegisterScene("Spaceship", BuildCommon);
         }
 
         private static void BuildMenu()
@@ -60,7 +61,7 @@ namespace Host
         /// <summary>
         /// What every scene holds: the camera, the application's persistent objects and the managers.
         /// </summary>
-        private static void BuildCommon()
+        internal static void BuildCommon()
         {
             GameObject camera = Create("Main Camera", null, new Vector3(0, 0, -10));
             Add<Camera>(camera).backgroundColor = Color.black;
@@ -85,7 +86,7 @@ namespace Host
         /// The marker manager, fed by the TUIO tracker, with its error labels and the indicator of a
         /// persistent marker that is continuously lost.
         /// </summary>
-        private static MarkerManager AddMarkerManager(params MarkerObject[] markerPrefabs)
+        internal static MarkerManager AddMarkerManager(params MarkerObject[] markerPrefabs)
         {
             GameObject managerObject = Create("MarkerManager");
             TuioMarkerManagerFeed feed = Add<TuioMarkerManagerFeed>(managerObject, "port", TuioPort);
@@ -101,6 +102,52 @@ namespace Host
                 "notAcceptedMarkerErrorObjectPrefab", ErrorLabel("NotAcceptedMarkerError"));
         }
 
+        /// <summary>
+        /// The in-game menu marker: once it lies still, its buttons restart the game or go back to
+        /// the menu. Its zone pauses the game manager while the marker lies on the table.
+        /// </summary>
+        internal static MenuMarkerZone IngameMenu(out MarkerObject markerPrefab)
+        {
+            GameObject prefab = Prefab("IngameMenuMarker", p =>
+            {
+                Add<MarkerObject>(p, "possibleMarkerIds", new[] { MenuMarkerId }, "unique", true);
+                GameObject buttons = Create("Buttons", p.transform);
+                GameObject restart = Button("Restart", buttons.transform, new Vector3(-1.4f, 1.6f, 0));
+                GameObject menu = Button("Menu", buttons.transform, new Vector3(1.4f, 1.6f, 0));
+                Add<MenuMarker>(p, "visibleObjectsWhenLyingStill", new[] { buttons });
+                Add<IngameMenuMarker>(p, "restartButton", restart.GetComponent<TimedTouchButton>(),
+                    "menuButton", menu.GetComponent<TimedTouchButton>());
+            });
+            markerPrefab = prefab.GetComponent<MarkerObject>();
+            return Add<MenuMarkerZone>(Create("MenuMarkerZone"), "markers", new[] { markerPrefab });
+        }
+
+        /// <summary>
+        /// A named placeholder sound.
+        /// </summary>
+        internal static AudioClipWithVolume Sound(string name)
+        {
+            return Set(new AudioClipWithVolume(), "clip", new AudioClip { name = name });
+        }
+
+        /// <summary>
+        /// Gives each sound of a sound manager a named placeholder clip, two for a list.
+        /// </summary>
+        internal static void Sounds(Component sfxManager)
+        {
+            foreach (FieldInfo field in sfxManager.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+            {
+                if (field.FieldType == typeof(AudioClipWithVolume))
+                {
+                    field.SetValue(sfxManager, Sound(field.Name));
+                }
+                else if (field.FieldType == typeof(AudioClipWithVolume[]))
+                {
+                    field.SetValue(sfxManager, new[] { Sound(field.Name + "0"), Sound(field.Name + "1") });
+                }
+            }
+        }
+
         private static MarkerErrorObject ErrorLabel(string name)
         {
             return Prefab(name, prefab => Add<MarkerErrorObject>(prefab, "alwaysShowDebugInfo", true, "anchor", UnityHelper.AnchorCenter))
@@ -110,7 +157,7 @@ namespace Host
         /// <summary>
         /// A timed touch button with its face and its label.
         /// </summary>
-        private static GameObject Button(string label, Transform parent, Vector3 position)
+        internal static GameObject Button(string label, Transform parent, Vector3 position)
         {
             GameObject button = Create(label, parent, position);
             Add<MeshRenderer>(button);

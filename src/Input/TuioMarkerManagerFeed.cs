@@ -29,6 +29,15 @@ namespace Assets.Scripts.Input
             client.disconnect();
         }
 
+        private void Update()
+        {
+            // A touch version's simulator takes this feed's place; this one then stands down.
+            if (MarkerManager.Instance.Feed != this)
+            {
+                enabled = false;
+            }
+        }
+
         public override void Consume(Action<TuioObjectEvent> action)
         {
             List<TuioObjectEvent> pending;

@@ -35,7 +35,15 @@ namespace UnityEngine
         /// </summary>
         public static TextWriter Output = Console.Out;
 
-        public static string[] LayerNames = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+        /// <summary>
+        /// The names of the 32 layers; the host names the scenes' own layers from 8 on.
+        /// </summary>
+        public static readonly string[] LayerNames = new string[32];
+
+        static Engine()
+        {
+            new[] { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" }.CopyTo(LayerNames, 0);
+        }
 
         /// <summary>
         /// While set, new GameObjects are prefabs: outside the scene, with no messages.

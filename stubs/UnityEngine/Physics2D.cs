@@ -256,6 +256,25 @@ namespace UnityEngine
 
         private static readonly HashSet<Tuple<Collider2D, Collider2D>> ignored = new HashSet<Tuple<Collider2D, Collider2D>>();
         private static HashSet<Tuple<Collider2D, Collider2D>> touching = new HashSet<Tuple<Collider2D, Collider2D>>();
+        private static readonly HashSet<int> ignoredLayerPairs = new HashSet<int>();
+
+        /// <summary>
+        /// The layer collision settings: colliders on these two layers pass through each other.
+        /// </summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            foreach (int pair in new[] { layer1 * 32 + layer2, layer2 * 32 + layer1 })
+            {
+                if (ignore)
+                {
+                    ignoredLayerPairs.Add(pair);
+                }
+                else
+                {
+                    ignoredLayerPairs.Remove(pair);
+                }
+            }
+        }
 
         public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore = true)
         {
@@ -327,7 +346,8 @@ namespace UnityEngine
                     Rigidbody2D bodyA = a.Body;
                     Rigidbody2D bodyB = b.Body;
                     Vector2 normal;
-                    if ((bodyA == null && bodyB == null) || bodyA == bodyB || ignored.Contains(Tuple.Create(a, b)) || !Overlap(a, b, out normal))
+                    if ((bodyA == null && bodyB == null) || bodyA == bodyB || ignored.Contains(Tuple.Create(a, b))
+                        || ignoredLayerPairs.Contains(a.gameObject.layer * 32 + b.gameObject.layer) || !Overlap(a, b, out normal))
                     {
                         continue;
                     }
