@@ -1,5 +1,6 @@
 // Part of the host: the FingerFlicking scene. Tokens are markers 0-3 (first player) and 10-13 (second player).
-// In the touch version, physical tokens fly on layer 8, which passes through the markers and score areas of layer 0.
+// In the touch version, physical tokens fly on layer 8, which passes through the score areas of layer 0 and the tokens
+// of layer 9; touches reach neither layer, only the zones and the tokens' handles.
 using Assets.Scripts.Data;
 using Assets.Scripts.Game.FingerFlicking;
 using Assets.Scripts.General;
@@ -14,13 +15,16 @@ namespace Host
     internal static class FingerFlickingScene
     {
         private const int TouchPhysicsLayer = 8;
+        private const int TokenLayer = 9;
         private const float TokenRadius = 0.4f;
 
         public static void Build()
         {
-            Scenes.BuildCommon();
+            Scenes.BuildCommon(~(1 << TouchPhysicsLayer | 1 << TokenLayer));
             Engine.LayerNames[TouchPhysicsLayer] = "TouchPhysics";
+            Engine.LayerNames[TokenLayer] = "Tokens";
             Physics2D.IgnoreLayerCollision(0, TouchPhysicsLayer);
+            Physics2D.IgnoreLayerCollision(TokenLayer, TouchPhysicsLayer);
 
             MarkerObject ingameMenuMarker;
             MenuMarkerZone menuZone = Scenes.IngameMenu(out ingameMenuMarker);
@@ -52,6 +56,7 @@ namespace Host
         {
             return Prefab("Token", p =>
             {
+                p.layer = TokenLayer;
                 Add<MarkerObject>(p, "possibleMarkerIds", new[] { 0, 1, 2, 3, 10, 11, 12, 13 }, "unique", true);
                 Add<CircleCollider2D>(p).radius = TokenRadius;
                 Add<Rigidbody2D>(p).isKinematic = true;
@@ -59,6 +64,7 @@ namespace Host
                 GameObject lyingStill = Create("LyingStill", p.transform);
                 Add<MeshRenderer>(lyingStill);
                 Add<FPlayerToken>(p, "radius", TokenRadius, "coloredRenderers", new[] { face }, "lyingStillIndicator", lyingStill,
+                    "pulseLifetimeByScore", 0.1f, "pulseRateByScore", 1f, "pulseSizeByScore", 0.1f,
                     "disabledIndicator", Label(p.transform, "Disabled", "disabled"),
                     "penalizedIndicator", Label(p.transform, "Penalized", "penalized"),
                     "pulseParticleSystem", Add<ParticleSystem>(Create("Pulse", p.transform)));

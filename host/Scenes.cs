@@ -31,8 +31,8 @@ namespace Host
         {
             Engine.RegisterScene("Menu", BuildMenu);
             Engine.RegisterScene("FingerFlicking", FingerFlickingScene.Build);
-            Engine.RegisterScene("Duel", BuildCommon);
-            Engine.RegisterScene("Spaceship", BuildCommon);
+            Engine.RegisterScene("Duel", () => BuildCommon());
+            Engine.RegisterScene("Spaceship", () => BuildCommon());
         }
 
         private static void BuildMenu()
@@ -61,15 +61,15 @@ namespace Host
         /// <summary>
         /// What every scene holds: the camera, the application's persistent objects and the managers.
         /// </summary>
-        internal static void BuildCommon()
+        internal static void BuildCommon(int touchLayers = -1)
         {
             GameObject camera = Create("Main Camera", null, new Vector3(0, 0, -10));
             Add<Camera>(camera).backgroundColor = Color.black;
 
-            GameObject touchManagerPrefab = Prefab("TouchManager", p => Add<TouchManager>(p, "tuioPort", TuioPort));
+            GameObject touchManagerPrefab = Prefab("TouchManager", p => Add<TouchManager>(p, "tuioPort", TuioPort, "layerMask", (LayerMask)touchLayers));
             Add<ApplicationManager>(Create("ApplicationManager"), "touchManagerPrefab", touchManagerPrefab.GetComponent<TouchManager>());
             Add<GeneralGameSettings>(Create("GeneralGameSettings"));
-            Add<TouchManager>(Create("TouchManager"), "tuioPort", TuioPort);
+            Add<TouchManager>(Create("TouchManager"), "tuioPort", TuioPort, "layerMask", (LayerMask)touchLayers);
 
             GameObject managers = Create("Managers");
             Add<GeneralConstants>(managers);

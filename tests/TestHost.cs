@@ -85,10 +85,14 @@ namespace Tests
             return UnityEngine.Object.FindObjectsOfType<T>();
         }
 
+        /// <summary>
+        /// A script error fails the test that caused it.
+        /// </summary>
         public void Dispose()
         {
             Tracker.Dispose();
             Engine.Reset();
+            Assert.DoesNotContain("error:", Output);
         }
     }
 }

@@ -28,15 +28,15 @@ namespace TouchScript
         [SerializeField]
         private int tuioPort = 3333;
 
+        /// <summary>
+        /// The layers whose colliders take touches.
+        /// </summary>
+        [SerializeField]
+        private LayerMask layerMask = -1;
+
         private TuioClient client;
         private readonly List<KeyValuePair<Change, TuioCursor>> queue = new List<KeyValuePair<Change, TuioCursor>>();
         private readonly Dictionary<long, TouchPoint> touches = new Dictionary<long, TouchPoint>();
-
-        public int TuioPort
-        {
-            get { return tuioPort; }
-            set { tuioPort = value; }
-        }
 
         private void OnEnable()
         {
@@ -112,9 +112,10 @@ namespace TouchScript
         }
 
         /// <summary>
-        /// The gestures of the collider nearest the camera under the point, and of its parents.
+        /// The gestures of the collider nearest the camera under the point, the newest among equals,
+        /// and of its parents.
         /// </summary>
-        private static List<Gesture> HitGestures(Vector2 screenPosition)
+        private List<Gesture> HitGestures(Vector2 screenPosition)
         {
             Camera camera = Camera.main;
             if (camera == null)
@@ -123,9 +124,10 @@ namespace TouchScript
             }
             Vector2 world = camera.ScreenToWorldPoint(screenPosition);
             Collider2D hit = FindObjectsOfType<Collider2D>()
-                .Where(c => c.enabled && c.OverlapPoint(world))
-                .OrderBy(c => c.transform.position.z)
-                .FirstOrDefault();
+                .Select((collider, index) => new { collider, index })
+                .Where(c => c.collider.enabled && (layerMask & (1 << c.collider.gameObject.layer)) != 0 && c.collider.OverlapPoint(world))
+                .OrderBy(c => c.collider.transform.position.z).ThenByDescending(c => c.index)
+                .Select(c => c.collider).FirstOrDefault();
             List<Gesture> gestures = new List<Gesture>();
             for (Transform t = hit != null ? hit.transform : null; t != null; t = t.parent)
             {

@@ -552,10 +552,7 @@ namespace UnityEngine
         {
             GameObject clone = new GameObject(source.name, false);
             clone.layer = source.layer;
-            if (!source.activeSelf)
-            {
-                clone.SetActive(false);
-            }
+            clone.active = source.activeSelf;
             clones[source] = clone;
             foreach (Component component in source.components)
             {

@@ -105,7 +105,7 @@ namespace UnityEngine
         [NonSerialized]
         internal bool persistent;
 
-        private bool active = true;
+        internal bool active = true;
 
         public GameObject(string name)
         {
