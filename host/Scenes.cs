@@ -31,7 +31,7 @@ namespace Host
         {
             Engine.RegisterScene("Menu", BuildMenu);
             Engine.RegisterScene("FingerFlicking", FingerFlickingScene.Build);
-            Engine.RegisterScene("Duel", () => BuildCommon());
+            Engine.RegisterScene("Duel", DuelScene.Build);
             Engine.RegisterScene("Spaceship", () => BuildCommon());
         }
 
@@ -159,12 +159,17 @@ namespace Host
         /// </summary>
         internal static GameObject Button(string label, Transform parent, Vector3 position)
         {
+            return Button<TimedTouchButton>(label, parent, position, 2.4f);
+        }
+
+        internal static GameObject Button<T>(string label, Transform parent, Vector3 position, float width) where T : TimedTouchButton
+        {
             GameObject button = Create(label, parent, position);
             Add<MeshRenderer>(button);
-            Add<BoxCollider2D>(button).size = new Vector2(2.4f, 1.1f);
+            Add<BoxCollider2D>(button, "isTrigger", true).size = new Vector2(width, 1.1f);
             Add<PressGesture>(button);
             Add<ReleaseGesture>(button);
-            Add<TimedTouchButton>(button);
+            Add<T>(button);
             GameObject text = Create("Label", button.transform, new Vector3(0, 0, -0.1f));
             Add<TextMesh>(text).text = label;
             Add<MeshRenderer>(text);

@@ -69,6 +69,19 @@ namespace TouchScript.Gestures
             get { return new Vector2(ScreenPosition.x / Screen.width, ScreenPosition.y / Screen.height); }
         }
 
+        /// <summary>
+        /// A gesture that is switched off lets go of its touches.
+        /// </summary>
+        private void OnDisable()
+        {
+            activeTouches.Clear();
+            if (State == GestureState.Began || State == GestureState.Changed)
+            {
+                SetState(GestureState.Cancelled);
+            }
+            State = GestureState.Possible;
+        }
+
         protected void SetState(GestureState state)
         {
             GestureState previous = State;

@@ -1,0 +1,193 @@
+using System.Linq;
+using Assets.Scripts.Game.Duel;
+using Assets.Scripts.Game.Duel.Player;
+using Assets.Scripts.Game.Duel.UI;
+using Assets.Scripts.General;
+using Assets.Scripts.Gui;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class DuelTests
+    {
+        private static DGameManager Load(TestHost host, bool touchVersion = false)
+        {
+            GeneralGameSettings.Instance.TouchScreenVersion = touchVersion;
+            Application.LoadLevel("Duel");
+            host.Step(2);
+            return DGameManager.Instance;
+        }
+
+        private static void Put(TestHost host, int session, int id, Vector3 world)
+        {
+            Vector2 table = host.ToTuio(world);
+            host.Tracker.SetMarker(session, id, table.x, table.y, 0);
+        }
+
+        /// <summary>
+        /// Holds a finger on a button until its press time is over.
+        /// </summary>
+        private static void Press(TestHost host, Transform button)
+        {
+            Vector2 table = host.ToTuio(button.position);
+            host.Tracker.SetTouch(1, table.x, table.y);
+            host.Send();
+            host.Seconds(1.1f);
+            host.Tracker.ReleaseTouch(1);
+            host.Send();
+        }
+
+        private static Transform Child(Component root, string name)
+        {
+            return root.GetComponentsInChildren<Transform>(true).First(t => t.name == name);
+        }
+
+        private static int Session(DPlayerToken token)
+        {
+            return token.MarkerObject.CurrentMarkerId + 1;
+        }
+
+        /// <summary>
+        /// Both players put their tokens in their zones, keep the powers as they lie and finish the
+        /// preparation; Red starts; both place their tokens where the placement says.
+        /// </summary>
+        private static DGameManager Play(TestHost host, System.Func<DPlayerToken, Vector3> placement, bool touchVersion = false)
+        {
+            DGameManager game = Load(host, touchVersion);
+            for (int i = 0; i < 5; i++)
+            {
+                Put(host, 1 + i, i, new Vector3(-4 + 2 * i, -2.4f));
+                Put(host, 11 + i, 10 + i, new Vector3(-4 + 2 * i, 2.4f));
+            }
+            host.Send();
+            host.Send();
+            host.Seconds(0.5f);
+            foreach (DPlayer player in game.Players)
+            {
+                Press(host, Child(player.ControlCenter, "Done"));
+            }
+            host.Seconds(1.2f);
+            Press(host, Child(host.Find<DStartingPlayerChooser>().Single(), "Red starts"));
+            foreach (DPlayer player in game.Players)
+            {
+                foreach (DPlayerToken token in player.Tokens)
+                {
+                    Put(host, Session(token), token.MarkerObject.CurrentMarkerId, placement(token));
+                }
+                host.Send();
+                host.Send();
+                Press(host, Child(player.ControlCenter, "Done"));
+            }
+            return game;
+        }
+
+        private static Vector3 Apart(DPlayerToken token, DPlayerClass.Type type, Vector3 position)
+        {
+            int row = (int)token.PlayerClass.ClassType - (token.PlayerClass.ClassType > type ? 1 : 0);
+            return token.PlayerClass.ClassType == type ? position : new Vector3(-2.7f + 1.8f * row, 4.4f * token.Player.SideSign);
+        }
+
+        private static string Log(DPlayer player)
+        {
+            return Child(player.ControlCenter, "Log").GetComponent<TextMesh>().text;
+        }
+
+        private static DPlayerToken Token(DGameManager game, int playerIndex, DPlayerClass.Type type)
+        {
+            return game.Players[playerIndex].Tokens.Single(token => token.PlayerClass.ClassType == type);
+        }
+
+        private static void Move(TestHost host, DPlayerToken token, Vector3 by)
+        {
+            Put(host, Session(token), token.MarkerObject.CurrentMarkerId, token.MarkerObject.MarkerPosition + by);
+            host.Send();
+            host.Send();
+        }
+
+        [Fact]
+        public void PreparationAndPlacementLeadToPlay()
+        {
+            using (TestHost host = new TestHost(3431))
+            {
+                DGameManager game = Load(host);
+                for (int i = 0; i < 5; i++)
+                {
+                    Put(host, 1 + i, i, new Vector3(-4 + 2 * i, -2.4f));
+                    Put(host, 11 + i, 10 + i, new Vector3(-4 + 2 * i, 2.4f));
+                }
+                host.Send();
+                host.Send();
+                Assert.Contains("text Player(Clone)/ControlCenter/PhaseDescription: Assign power tokens\nto your pawns.", host.Output);
+                DPlayerToken left = game.Players[0].Tokens.OrderBy(t => t.transform.position.x).First();
+                Assert.Equal(1, left.Level);
+
+                // Dragging the first power to the right end gives the leftmost token the second power.
+                DDragablePower power = host.Find<DDragablePower>().Where(p => p.Player == game.Players[0]).OrderBy(p => p.transform.position.x).First();
+                Vector2 from = host.ToTuio(power.transform.position);
+                Vector2 to = host.ToTuio(power.transform.position + new Vector3(6, 0));
+                host.Tracker.SetTouch(1, from.x, from.y);
+                host.Send();
+                host.Tracker.SetTouch(1, to.x, to.y);
+                host.Send();
+                host.Tracker.ReleaseTouch(1);
+                host.Send();
+                Assert.Equal(2, left.Level);
+                Assert.Contains(string.Format("StatusLine(Clone): {0}/{0}", left.MaxHealthValue), host.Output);
+
+                foreach (DPlayer player in game.Players)
+                {
+                    Press(host, Child(player.ControlCenter, "Done"));
+                }
+                Assert.Contains("text StartingPlayerChooser/Blue starts/Label: Blue\nstarts", host.Output);
+                host.Seconds(1.2f);
+                Press(host, Child(host.Find<DStartingPlayerChooser>().Single(), "Random"));
+                Assert.Equal(DGameManager.Phase.Placement, game.CurrentPhase);
+                DPlayer first = game.Players[game.CurrentTurnPlayerIndex];
+
+                Press(host, Child(first.OtherPlayer.ControlCenter, "Done"));
+                Assert.Same(first, game.Players[game.CurrentTurnPlayerIndex]);
+                DPlayerToken placed = first.Tokens.First();
+                Move(host, placed, new Vector3(0, first.SideSign * -1));
+                Press(host, Child(first.ControlCenter, "Done"));
+                Assert.False(placed.Moveable);
+                Assert.Same(first.OtherPlayer, game.Players[game.CurrentTurnPlayerIndex]);
+                Press(host, Child(first.OtherPlayer.ControlCenter, "Done"));
+                Assert.Equal(DGameManager.Phase.Play, game.CurrentPhase);
+                Assert.Same(first, game.Players[game.CurrentTurnPlayerIndex]);
+                Assert.Contains("--- Your turn starts. ---", Log(first));
+            }
+        }
+
+        [Fact]
+        public void TurnShootsMovesAttacksWithCounterAndPasses()
+        {
+            using (TestHost host = new TestHost(3432))
+            {
+                DGameManager game = Play(host, token => Apart(token, token.Player.Index == 0 ? DPlayerClass.Type.Attacker : DPlayerClass.Type.Guard,
+                    new Vector3(0, token.Player.SideSign)));
+                DPlayer red = game.Players[0];
+                DPlayerToken attacker = Token(game, 0, DPlayerClass.Type.Attacker);
+                DPlayerToken guard = Token(game, 1, DPlayerClass.Type.Guard);
+                host.Seconds(1.2f);
+                Assert.Contains("Spy says:\"#2 is a level 2 Guard\".", Log(red));
+                Assert.Contains("Marksman shot at #2 for 3-5 damage", Log(red));
+                int afterShot = guard.HealthValue;
+                Assert.InRange(guard.MaxHealthValue - afterShot, 3, 5);
+
+                Move(host, attacker, new Vector3(0.5f, 0));
+                Assert.Equal(0.5f, attacker.transform.position.x, 2);
+                Press(host, Child(attacker, "Attack(Clone)"));
+                host.Seconds(2.5f);
+                Assert.Contains("Attacker attacked #2 for 2 damage", Log(red));
+                Assert.Contains("#2 counterattacked for", Log(red));
+                Assert.Equal(afterShot - 2, guard.HealthValue);
+                Assert.True(attacker.HealthValue < attacker.MaxHealthValue);
+
+                host.Seconds(3);
+                Assert.Equal(1, game.CurrentTurnPlayerIndex);
+                Assert.Contains("--- Your turn starts. ---", Log(red.OtherPlayer));
+            }
+        }
+    }
+}
