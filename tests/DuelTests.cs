@@ -147,8 +147,13 @@ namespace Tests
 
                 Press(host, Child(first.OtherPlayer.ControlCenter, "Done"));
                 Assert.Same(first, game.Players[game.CurrentTurnPlayerIndex]);
+                // A token next to an enemy token keeps Done away until it moves off again.
                 DPlayerToken placed = first.Tokens.First();
-                Move(host, placed, new Vector3(0, first.SideSign * -1));
+                Move(host, placed, new Vector3(0, first.SideSign * -3.6f));
+                Assert.False(game.AllKeepClearZonesOkay);
+                Assert.False(Child(first.ControlCenter, "Done").gameObject.activeInHierarchy);
+                Move(host, placed, new Vector3(0, first.SideSign * 2.6f));
+                Assert.True(Child(first.ControlCenter, "Done").gameObject.activeInHierarchy);
                 Press(host, Child(first.ControlCenter, "Done"));
                 Assert.False(placed.Moveable);
                 Assert.Same(first.OtherPlayer, game.Players[game.CurrentTurnPlayerIndex]);
@@ -170,8 +175,8 @@ namespace Tests
                 DPlayerToken attacker = Token(game, 0, DPlayerClass.Type.Attacker);
                 DPlayerToken guard = Token(game, 1, DPlayerClass.Type.Guard);
                 host.Seconds(1.2f);
-                Assert.Contains("Spy says:\"#2 is a level 2 Guard\".", Log(red));
-                Assert.Contains("Marksman shot at #2 for 3-5 damage", Log(red));
+                // Queued in order: the spy's sight check, then the shots, then the movement.
+                Assert.Contains("Spy says:\"#2 is a level 2 Guard\".\nMarksman shot at #2 for 3-5 damage", Log(red));
                 int afterShot = guard.HealthValue;
                 Assert.InRange(guard.MaxHealthValue - afterShot, 3, 5);
 
@@ -179,14 +184,102 @@ namespace Tests
                 Assert.Equal(0.5f, attacker.transform.position.x, 2);
                 Press(host, Child(attacker, "Attack(Clone)"));
                 host.Seconds(2.5f);
-                Assert.Contains("Attacker attacked #2 for 2 damage", Log(red));
-                Assert.Contains("#2 counterattacked for", Log(red));
+                // The counterattack is inserted right after the attack that caused it.
+                Assert.Contains("Attacker attacked #2 for 2 damage\n#2 counterattacked for", Log(red));
                 Assert.Equal(afterShot - 2, guard.HealthValue);
                 Assert.True(attacker.HealthValue < attacker.MaxHealthValue);
 
                 host.Seconds(3);
                 Assert.Equal(1, game.CurrentTurnPlayerIndex);
                 Assert.Contains("--- Your turn starts. ---", Log(red.OtherPlayer));
+            }
+        }
+    
+        private static void Release(TestHost host, DPlayer player)
+        {
+            foreach (DPlayerToken token in player.Tokens.ToList())
+            {
+                host.Tracker.RemoveMarker(Session(token));
+            }
+            host.Send(() => !player.HasTokens);
+        }
+
+        [Fact]
+        public void DeadTokensGoForGoodAndThePlayerLeftStandingWins()
+        {
+            using (TestHost host = new TestHost(3433))
+            {
+                DGameManager game = Play(host, token => Apart(token, token.Player.Index == 0 ? DPlayerClass.Type.Attacker : DPlayerClass.Type.Marksman,
+                    new Vector3(0, token.Player.SideSign)));
+                DPlayer red = game.Players[0];
+                DPlayerToken marksman = Token(game, 1, DPlayerClass.Type.Marksman);
+                // Red's marksman shoots Blue's at the start of the turn; Red then skips attacking.
+                host.Seconds(1.5f);
+                Assert.True(marksman.Dead);
+                Press(host, Child(red.ControlCenter, "Done"));
+                host.Seconds(3);
+                Assert.Contains("#1 died.", Log(red));
+                Assert.Contains("Marksman died.", Log(red.OtherPlayer));
+                Assert.True(marksman == null);
+                Assert.Equal(4, red.OtherPlayer.Tokens.Count());
+
+                Put(host, 30, 10, new Vector3(0, 2.4f));
+                host.Send();
+                host.Send();
+                Assert.Equal(4, red.OtherPlayer.Tokens.Count());
+                Assert.DoesNotContain("Marker with ID #10", host.Output);
+
+                Release(host, red.OtherPlayer);
+                Press(host, Child(red.OtherPlayer.ControlCenter, "Done"));
+                host.Seconds(3);
+                Assert.Equal(DGameManager.Phase.Ended, game.CurrentPhase);
+                Assert.Contains("text TurnIndicator/PlacementText0: Red wins!", host.Output);
+                Assert.Contains("sound gameOver", host.Output);
+            }
+        }
+
+        [Fact]
+        public void NinjaJumpsAwayFromAShotAndSwitchesClassOnlyOnce()
+        {
+            using (TestHost host = new TestHost(3434))
+            {
+                DGameManager game = Play(host, token => Apart(token, token.Player.Index == 0 ? DPlayerClass.Type.Attacker : DPlayerClass.Type.Ninja,
+                    new Vector3(0, token.Player.SideSign * 1.1f)));
+                DPlayer red = game.Players[0];
+                DPlayerToken ninja = Token(game, 1, DPlayerClass.Type.Ninja);
+                // Red's marksman aims at Blue's ninja, which may jump away first.
+                host.Send(() => red.OtherPlayer.CurrentPlayAction != null);
+                Assert.Contains("sound ninjaJumpAwayPrompt", host.Output);
+                Assert.Contains("Ranged Attack!\nJump away!", host.Output);
+                Vector3 before = ninja.transform.position;
+                Move(host, ninja, new Vector3(0, 0.45f));
+                Assert.Equal(before.y + 0.45f, ninja.transform.position.y, 2);
+                Press(host, Child(red.OtherPlayer.ControlCenter, "Done"));
+                host.Seconds(1.5f);
+                Assert.Contains("1) Move a token.", host.Output);
+
+                // While Red moves, Blue's ninja trades its class with Blue's guard through the switcher.
+                DPlayerToken guard = Token(game, 1, DPlayerClass.Type.Guard);
+                int ninjaLevel = ninja.Level;
+                int guardLevel = guard.Level;
+                Transform switcher = Child(red.OtherPlayer.ControlCenter, "Ninja");
+                Assert.True(switcher.gameObject.activeInHierarchy);
+                Vector2 from = host.ToTuio(switcher.position);
+                Vector2 to = host.ToTuio(Child(red.OtherPlayer.ControlCenter, "Guard").position);
+                host.Tracker.SetTouch(1, from.x, from.y);
+                host.Send();
+                host.Tracker.SetTouch(1, to.x, to.y);
+                host.Send();
+                host.Tracker.ReleaseTouch(1);
+                host.Send();
+                host.Seconds(0.5f);
+                Assert.Equal(DPlayerClass.Type.Guard, ninja.PlayerClass.ClassType);
+                Assert.Equal(DPlayerClass.Type.Ninja, guard.PlayerClass.ClassType);
+                Assert.Equal(guardLevel, ninja.Level);
+                Assert.Equal(ninjaLevel, guard.Level);
+                Assert.False(switcher.gameObject.activeInHierarchy);
+                red.OtherPlayer.ControlCenter.ShowNinjaSwitcher();
+                Assert.False(switcher.gameObject.activeInHierarchy);
             }
         }
     }
