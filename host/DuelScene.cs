@@ -41,7 +41,8 @@ namespace Host
             {
                 // The halves of the table are the players' touch areas: the first player's left, the second's right.
                 float x = id < 10 ? -6.5f + 1.2f * id : 1.7f + 1.2f * (id - 10);
-                GameObject marker = Create("VirtualMarker" + id, simulator.transform, new Vector3(x, id < 10 ? -2.4f : 2.4f, 0));
+                // In front of the tokens, so that touches reach the virtual marker.
+                GameObject marker = Create("VirtualMarker" + id, simulator.transform, new Vector3(x, id < 10 ? -2.4f : 2.4f, -1));
                 Add<VirtualMarker>(marker);
                 Add<CircleCollider2D>(marker, "isTrigger", true).radius = TokenRadius;
                 Add<PanGesture>(marker);

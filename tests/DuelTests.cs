@@ -282,5 +282,44 @@ namespace Tests
                 Assert.False(switcher.gameObject.activeInHierarchy);
             }
         }
+    
+        [Fact]
+        public void TouchVersionDragsVirtualMarkersOnEachPlayersOwnHalf()
+        {
+            using (TestHost host = new TestHost(3435))
+            {
+                DGameManager game = Load(host, true);
+                host.Step(3);
+                Assert.Equal(5, game.Players[0].Tokens.Count());
+                Assert.Equal(5, game.Players[1].Tokens.Count());
+                Assert.Equal(0, Camera.main.cullingMask);
+                Assert.False(game.HideTokenInfoWhenMoving);
+                foreach (DPlayer player in game.Players)
+                {
+                    Press(host, Child(player.ControlCenter, "Done"));
+                }
+                host.Seconds(1.2f);
+                Press(host, Child(host.Find<DStartingPlayerChooser>().Single(), "Red starts"));
+                Assert.Equal(DGameManager.Phase.Placement, game.CurrentPhase);
+
+                // Red's finger drags its token rightwards; past the middle of the table it is ignored.
+                DPlayerToken token = game.Players[0].Tokens.OrderBy(t => t.transform.position.x).Last();
+                Vector3 start = token.transform.position;
+                for (int step = 0; step <= 8; step++)
+                {
+                    Vector2 touch = host.ToTuio(start + new Vector3(0.5f * step, 0));
+                    host.Tracker.SetTouch(1, touch.x, touch.y);
+                    host.Send();
+                }
+                host.Tracker.ReleaseTouch(1);
+                host.Send();
+                Assert.InRange(token.transform.position.x, -0.5f, 0.5f);
+                Assert.Equal(start.y, token.transform.position.y, 2);
+
+                Press(host, Child(game.Players[0].ControlCenter, "Done"));
+                Press(host, Child(game.Players[1].ControlCenter, "Done"));
+                Assert.Equal(DGameManager.Phase.Play, game.CurrentPhase);
+            }
+        }
     }
 }

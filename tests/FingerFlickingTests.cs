@@ -95,45 +95,6 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void IngameMenuMarkerPausesRestartsAndLeaves()
-        {
-            using (TestHost host = new TestHost(3423))
-            {
-                FGameManager game = Load(host);
-                StartPlaying(host, game);
-                host.Tracker.SetMarker(9, 50, 0.5f, 0.5f, 0);
-                host.Send(() => game.GamePaused);
-                Assert.Equal(0, game.IngameDeltaTime);
-                host.Tracker.RemoveMarker(9);
-                host.Send(() => !game.GamePaused);
-                Assert.False(game.GamePaused);
-
-                host.Tracker.SetMarker(9, 50, 0.5f, 0.5f, 0);
-                host.Send(() => game.GamePaused);
-                host.Seconds(0.4f);
-                host.Send();
-                Assert.Contains("text IngameMenuMarker(Clone)/Buttons/Restart/Label: Restart", host.Output);
-                Transform restart = host.Find<IngameMenuMarker>().Single().GetComponentsInChildren<Transform>().Single(t => t.name == "Restart");
-                Vector2 touch = host.ToTuio(restart.position);
-                host.Tracker.SetTouch(1, touch.x, touch.y);
-                host.Send();
-                host.Seconds(1.1f);
-                Assert.Equal(2, host.Output.Split('\n').Count(line => line == "scene FingerFlicking"));
-
-                host.Tracker.ReleaseTouch(1);
-                host.Send();
-                host.Seconds(0.4f);
-                host.Send();
-                Transform menu = host.Find<IngameMenuMarker>().Single().GetComponentsInChildren<Transform>().Single(t => t.name == "Menu");
-                touch = host.ToTuio(menu.position);
-                host.Tracker.SetTouch(1, touch.x, touch.y);
-                host.Send();
-                host.Seconds(1.1f);
-                Assert.EndsWith("scene Menu", host.Output.Split('\n').Last(line => line.StartsWith("scene")));
-            }
-        }
-    
         private static void Touch(TestHost host, Vector3 world)
         {
             Vector2 table = host.ToTuio(world);

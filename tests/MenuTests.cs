@@ -69,5 +69,52 @@ namespace Tests
                 Assert.Equal(0, Application.loadedLevel);
             }
         }
+    
+        private static void HoldStill(TestHost host)
+        {
+            host.Send();
+            host.Seconds(0.4f);
+            host.Send();
+        }
+
+        private static void Press(TestHost host, Transform button)
+        {
+            Vector2 touch = host.ToTuio(button.position);
+            host.Tracker.SetTouch(1, touch.x, touch.y);
+            host.Send();
+            host.Seconds(1.1f);
+            host.Tracker.ReleaseTouch(1);
+            host.Send();
+        }
+
+        [Theory]
+        [InlineData("FingerFlicking")]
+        [InlineData("Duel")]
+        public void IngameMenuMarkerPausesRestartsAndLeaves(string game)
+        {
+            using (TestHost host = new TestHost(3413))
+            {
+                Application.LoadLevel(game);
+                host.Step(2);
+                GameObject overlay = host.Find<Overlay>().Single().GetComponentsInChildren<Transform>(true).Single(t => t.name == "Overlay").gameObject;
+                Assert.False(overlay.activeSelf);
+                host.Tracker.SetMarker(9, 50, 0.5f, 0.5f, 0);
+                host.Send(() => overlay.activeSelf);
+                Assert.True(overlay.activeSelf);
+                host.Tracker.RemoveMarker(9);
+                host.Send(() => !overlay.activeSelf);
+                Assert.False(overlay.activeSelf);
+
+                host.Tracker.SetMarker(9, 50, 0.5f, 0.5f, 0);
+                HoldStill(host);
+                Assert.Contains("text IngameMenuMarker(Clone)/Buttons/Restart/Label: Restart", host.Output);
+                Press(host, host.Find<IngameMenuMarker>().Single().GetComponentsInChildren<Transform>().Single(t => t.name == "Restart"));
+                Assert.Equal(2, host.Output.Split('\n').Count(line => line == "scene " + game));
+
+                HoldStill(host);
+                Press(host, host.Find<IngameMenuMarker>().Single().GetComponentsInChildren<Transform>().Single(t => t.name == "Menu"));
+                Assert.Equal("scene Menu", host.Output.Split('\n').Last(line => line.StartsWith("scene")));
+            }
+        }
     }
 }

@@ -27,9 +27,14 @@ namespace Assets.Scripts.Input
             get { return priority; }
         }
 
+        /// <summary>
+        /// Listens from Awake, so that the zone's owners hear of a new marker before later listeners do.
+        /// </summary>
         protected virtual void Awake()
         {
             markerManager = MarkerManager.Instance;
+            markerManager.EventMarkerObjectAdded += OnMarkerObjectAdded;
+            markerManager.EventMarkerObjectRemoved += OnMarkerObjectRemoved;
         }
 
         /// <summary>
@@ -38,8 +43,6 @@ namespace Assets.Scripts.Input
         private void Start()
         {
             markerManager.RegisterZone(this);
-            markerManager.EventMarkerObjectAdded += OnMarkerObjectAdded;
-            markerManager.EventMarkerObjectRemoved += OnMarkerObjectRemoved;
         }
 
         private void OnDestroy()
