@@ -1,6 +1,7 @@
 // The host: does the part the Unity player would do for the project's scripts. It builds the scenes, loads scene 0
 // (Menu) and runs the frame loop in real time, printing what the screen shows. It reads keys from standard input,
-// one key name a line (Escape, F9, Q, Alpha3, ...). The first argument, if any, is the TUIO port (default 3333).
+// one key name a line (Escape, F9, Q, Alpha3, ...). The first argument, if any, is the TUIO port (default 3333); a
+// second argument "spaceship-debug" sets the Spaceship scene's debug switches.
 using System;
 using System.Diagnostics;
 using System.Threading;
@@ -15,6 +16,7 @@ namespace Host
         public static int Main(string[] args)
         {
             Scenes.TuioPort = args.Length > 0 ? int.Parse(args[0]) : 3333;
+            SpaceshipScene.DebugMode = args.Length > 1 && args[1] == "spaceship-debug";
             Scenes.Register();
             Engine.LoadLevelNow(0);
             new Thread(ReadKeys) { IsBackground = true }.Start();

@@ -32,7 +32,7 @@ namespace Host
             Engine.RegisterScene("Menu", BuildMenu);
             Engine.RegisterScene("FingerFlicking", FingerFlickingScene.Build);
             Engine.RegisterScene("Duel", DuelScene.Build);
-            Engine.RegisterScene("Spaceship", () => BuildCommon());
+            Engine.RegisterScene("Spaceship", SpaceshipScene.Build);
         }
 
         private static void BuildMenu()

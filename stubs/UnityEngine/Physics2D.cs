@@ -382,17 +382,28 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Sends the message to the collider's object and, if another, to the object of its rigidbody.
+        /// </summary>
         private static void Notify(Collider2D target, string message, object argument)
         {
             if (target == null)
             {
                 return;
             }
-            foreach (MonoBehaviour behaviour in target.gameObject.components.OfType<MonoBehaviour>().ToList())
+            Rigidbody2D body = target.Body;
+            foreach (GameObject receiver in new[] { target.gameObject, body != null ? body.gameObject : null }.Distinct())
             {
-                if (behaviour.IsActiveAndEnabled)
+                if (receiver == null)
                 {
-                    Engine.Send(behaviour, message, argument);
+                    continue;
+                }
+                foreach (MonoBehaviour behaviour in receiver.components.OfType<MonoBehaviour>().ToList())
+                {
+                    if (behaviour.IsActiveAndEnabled)
+                    {
+                        Engine.Send(behaviour, message, argument);
+                    }
                 }
             }
         }
