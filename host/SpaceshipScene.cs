@@ -38,7 +38,8 @@ namespace Host
 
         public static void Build()
         {
-            Scenes.BuildCommon();
+            // Touches pass through the range feelers.
+            Scenes.BuildCommon(~(1 << FeelerLayer));
             string[] layers = { "PlayerEntities", "EnemyEntities", "PlayerProjectiles", "EnemyProjectiles", "Feelers" };
             layers.CopyTo(Engine.LayerNames, PlayerLayer);
             foreach (int[] pair in new[] { new[] { 12, 14 }, new[] { 13, 15 }, new[] { 14, 15 }, new[] { 14, 14 }, new[] { 15, 15 } })

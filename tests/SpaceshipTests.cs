@@ -46,25 +46,146 @@ namespace Tests
             host.Send();
         }
 
+        private static SDragableSpaceshipPartEntity Palette(TestHost host, string kind)
+        {
+            return host.Find<SDragableSpaceshipPartEntity>()
+                .Single(d => d.GetComponentInChildren<SEntity>().name.EndsWith(kind) && d.transform.position.y < 0);
+        }
+
+        private static Transform StartButton(TestHost host)
+        {
+            return host.Find<SStartGameButton>().SingleOrDefault()?.transform;
+        }
+
+        /// <summary>
+        /// A ship at the middle with a part beside it for each kind given, dragged from the palette; then the start.
+        /// </summary>
+        private static SGameManager Play(TestHost host, params string[] kinds)
+        {
+            SGameManager game = Load(host);
+            Put(host, 1, 20, Vector3.zero);
+            for (int i = 0; i < kinds.Length; i++)
+            {
+                Put(host, 2 + i, 30 + i, PartPosition(i));
+            }
+            host.Send();
+            host.Send();
+            for (int i = 0; i < kinds.Length; i++)
+            {
+                Drag(host, Palette(host, kinds[i]).transform.position, PartPosition(i));
+            }
+            host.Step();
+            Press(host, StartButton(host));
+            return game;
+        }
+
+        private static Vector3 PartPosition(int index)
+        {
+            return Quaternion.Euler(0, 0, 90 * index) * new Vector3(1.5f, 0);
+        }
+
         [Fact]
-        public void Probe()
+        public void PartsGetTheirEntitiesAndOnlyShipsWithReadyPartsStart()
         {
             using (TestHost host = new TestHost(3441))
             {
                 SGameManager game = Load(host);
-                Put(host, 1, 20, new Vector3(0, 0));
+                Put(host, 1, 20, Vector3.zero);
                 Put(host, 2, 30, new Vector3(1.5f, 0));
                 host.Send();
                 host.Send();
-                SDragableSpaceshipPartEntity shooter = host.Find<SDragableSpaceshipPartEntity>().Single(d => d.GetComponentInChildren<SEntity>().name.Contains("Shooter") && d.transform.position.y < 0);
-                System.Console.WriteLine("DRAG " + shooter.name + " " + shooter.transform.position);
-                Drag(host, shooter.transform.position, new Vector3(1.5f, 0));
-                host.Step(10);
-                Transform start = host.Find<SStartGameButton>().Single().transform;
-                Press(host, start);
-                System.Console.WriteLine("PHASE " + game.CurrentPhase);
-                host.Seconds(20);
-                System.Console.WriteLine(host.Output);
+                Assert.Contains("text SpaceshipPart(Clone)/Unassigned/Empty: drag a part here", host.Output);
+                Assert.Null(StartButton(host));
+
+                Drag(host, Palette(host, "Shooter").transform.position, new Vector3(1.5f, 0));
+                SSpaceshipPart part = host.Find<SSpaceshipPart>().Single();
+                Assert.StartsWith("SpaceshipPartEntityShooter", part.SpaceshipPartEntity.name);
+                host.Step();
+                Assert.NotNull(StartButton(host));
+
+                // A part within reach of two ships is not ready.
+                Put(host, 3, 21, new Vector3(3, 0));
+                host.Send();
+                host.Send();
+                Assert.False(part.Ready);
+                Assert.Null(StartButton(host));
+                host.Tracker.RemoveMarker(3);
+                host.Send(() => StartButton(host) != null);
+
+                Press(host, StartButton(host));
+                Assert.Equal(SGameManager.Phase.Playing, game.CurrentPhase);
+                Assert.Equal("Spaceship Part #1-1 (Shooter)", part.name);
+                Assert.Equal("Spaceship #1", host.Find<SSpaceship>().Single().name);
+
+                // The part marker keeps its entity for the next round.
+                Application.LoadLevel("Spaceship");
+                host.Step(2);
+                host.Send(() => host.Find<SSpaceshipPart>().Length == 1);
+                Assert.StartsWith("SpaceshipPartEntityShooter", host.Find<SSpaceshipPart>().Single().SpaceshipPartEntity.name);
+            }
+        }
+
+        [Fact]
+        public void WavesAttackTheShipUntilItIsDestroyedWithItsParts()
+        {
+            using (TestHost host = new TestHost(3442))
+            {
+                SGameManager game = Play(host, "Shooter", "Shield");
+                host.Step();
+                SEnemy[] enemies = host.Find<SEnemy>();
+                Assert.NotEmpty(enemies);
+                Assert.All(enemies, enemy => Assert.False(ScreenManager.Instance.VisibleIngameRect.Contains(enemy.transform.position)));
+
+                SEntity shipEntity = host.Find<SSpaceship>().Single().GetComponentInChildren<SEntity>();
+                host.Seconds(60, () => game.Score > 0);
+                Assert.Contains("sound projectileFiredPlayer0", host.Output);
+                Assert.True(game.Score > 0);
+                host.Step();
+                Assert.Contains("gui: Score: " + game.Score, host.Output);
+                host.Seconds(300, () => game.CurrentPhase == SGameManager.Phase.Ended);
+                Assert.Contains("sound hitPlayer0", host.Output);
+                Assert.Contains("gui: Game Over", host.Output);
+                Assert.Empty(host.Find<SSpaceshipPart>());
+
+                // The destroyed ship and parts keep their markers from coming back.
+                Put(host, 9, 20, new Vector3(-3, 0));
+                host.Send();
+                host.Send();
+                Assert.Empty(host.Find<SSpaceship>());
+            }
+        }
+    
+        [Fact]
+        public void ShieldLayersGoOneAHitWithPausesBetweenAndComeBack()
+        {
+            using (TestHost host = new TestHost(3443))
+            {
+                SGameManager game = Play(host, "Shield");
+                SSpaceshipPart part = host.Find<SSpaceshipPart>().Single();
+                SEntity shield = part.SpaceshipPartEntity;
+                Assert.Equal(2, shield.CurrentShieldPower);
+                shield.TakeDamage();
+                Assert.Equal(1, shield.CurrentShieldPower);
+                Assert.True(shield.IsInvincible);
+                shield.TakeDamage();
+                Assert.Equal(1, shield.CurrentShieldPower);
+
+                host.Seconds(1.05f);
+                Assert.False(shield.IsInvincible);
+                host.Seconds(1.05f);
+                Assert.Contains("sound shieldRechargesPlayer", host.Output);
+
+                // Each hit after the pause takes a layer; a hit with no layer left destroys the part.
+                for (int hit = 0; hit < 6 && shield.Alive; hit++)
+                {
+                    int before = shield.CurrentShieldPower;
+                    shield.TakeDamage();
+                    Assert.True(!shield.Alive || shield.CurrentShieldPower == before - 1);
+                    host.Seconds(1.05f);
+                }
+                Assert.False(shield.Alive);
+                Assert.True(part == null);
+                Assert.Contains("sound destroyedPlayer", host.Output);
             }
         }
     }

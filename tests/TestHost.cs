@@ -54,6 +54,17 @@ namespace Tests
         }
 
         /// <summary>
+        /// Steps frames until the condition holds, for at most the given game time.
+        /// </summary>
+        public void Seconds(float maxSeconds, Func<bool> until)
+        {
+            for (float time = 0; time < maxSeconds && !until(); time += FrameTime)
+            {
+                Step();
+            }
+        }
+
+        /// <summary>
         /// Sends the tracker's table and steps frames until the client has passed it on, as
         /// loopback UDP arrives on another thread.
         /// </summary>
