@@ -22,7 +22,7 @@ using static Host.Inspector;
 
 namespace Host
 {
-    internal static class SpaceshipScene
+    public static class SpaceshipScene
     {
         private const int PlayerLayer = 12;
         private const int EnemyLayer = 13;

@@ -90,6 +90,7 @@ namespace Tests
         [Theory]
         [InlineData("FingerFlicking")]
         [InlineData("Duel")]
+        [InlineData("Spaceship")]
         public void IngameMenuMarkerPausesRestartsAndLeaves(string game)
         {
             using (TestHost host = new TestHost(3413))

@@ -188,5 +188,97 @@ namespace Tests
                 Assert.Contains("sound destroyedPlayer", host.Output);
             }
         }
+    
+        [Fact]
+        public void MarkerFailureDuringPlayPausesUntilItClears()
+        {
+            using (TestHost host = new TestHost(3444))
+            {
+                SGameManager game = Play(host, "Shooter");
+                Put(host, 9, 21, new Vector3(-5, 3));
+                host.Send(() => game.GamePaused);
+                host.Step();
+                Assert.Equal(0, game.IngameDeltaTime);
+                Assert.Contains("gui: Marker #21 currently\nnot accepted here", host.Output);
+                host.Tracker.RemoveMarker(9);
+                host.Send(() => !game.GamePaused);
+                Assert.False(game.GamePaused);
+            }
+        }
+
+        [Fact]
+        public void TouchVersionMovesShipsWithOneFingerAndTurnsThemWithTwo()
+        {
+            using (TestHost host = new TestHost(3445))
+            {
+                SGameManager game = Load(host, true);
+                host.Step(3);
+                Assert.Equal(2, game.Spaceships.Count);
+                Assert.Equal(6, host.Find<SSpaceshipPart>().Length);
+                SSpaceship ship = game.Spaceships.OrderBy(s => s.transform.position.x).First();
+                Vector3 start = ship.transform.position;
+
+                foreach (Vector3 to in new[] { start, start + new Vector3(0.5f, 0), start + new Vector3(1, 0), start + new Vector3(1.5f, 0) })
+                {
+                    Vector2 touch = host.ToTuio(to);
+                    host.Tracker.SetTouch(1, touch.x, touch.y);
+                    host.Send();
+                    host.Send();
+                }
+                host.Tracker.ReleaseTouch(1);
+                host.Send();
+                host.Send();
+                Assert.Equal(start.x + 1.5f, ship.transform.position.x, 1);
+
+                Vector3 center = ship.transform.position;
+                float[] angles = { 0, 30, 60, 90 };
+                foreach (float angle in angles)
+                {
+                    Vector3 offset = Quaternion.Euler(0, 0, angle) * new Vector3(0.3f, 0);
+                    Vector2 first = host.ToTuio(center - offset);
+                    Vector2 second = host.ToTuio(center + offset);
+                    host.Tracker.SetTouch(1, first.x, first.y);
+                    host.Tracker.SetTouch(2, second.x, second.y);
+                    host.Send();
+                    host.Send();
+                }
+                host.Tracker.ReleaseTouch(1);
+                host.Tracker.ReleaseTouch(2);
+                host.Send();
+                host.Send();
+                Assert.Equal(90, ship.transform.eulerAngles.z, 0);
+                Assert.Equal(center.x, ship.transform.position.x, 1);
+            }
+        }
+
+        [Fact]
+        public void DebugModeSetsTheEscalationByKeyAndWritesWaveTimes()
+        {
+            string logs = System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "logs");
+            int filesBefore = System.IO.Directory.Exists(logs) ? System.IO.Directory.GetFiles(logs).Length : 0;
+            Host.SpaceshipScene.DebugMode = true;
+            try
+            {
+                using (TestHost host = new TestHost(3446))
+                {
+                    SGameManager game = Play(host, "Laser");
+                    Assert.Contains("log: [0] Spawning", host.Output);
+                    Engine.QueueKey(KeyCode.Alpha3);
+                    host.Step();
+                    host.Step();
+                    Assert.Contains("gui: Escalation Level: 3, next in 40 seconds...", host.Output);
+                    host.Seconds(120, () => host.Output.Contains("log: [2] Spawning"));
+                    Assert.Contains("log: [2] Spawning Jumpers and swarm, waiting 10 seconds", host.Output);
+                    Application.LoadLevel("Menu");
+                    host.Step();
+                    Assert.Contains("log: " + System.DateTime.Now.Year, host.Output);
+                }
+                Assert.Equal(filesBefore + 2, System.IO.Directory.GetFiles(logs).Length);
+            }
+            finally
+            {
+                Host.SpaceshipScene.DebugMode = false;
+            }
+        }
     }
 }
