@@ -175,6 +175,7 @@ namespace Tests
                 DPlayerToken attacker = Token(game, 0, DPlayerClass.Type.Attacker);
                 DPlayerToken guard = Token(game, 1, DPlayerClass.Type.Guard);
                 host.Seconds(1.2f);
+                Assert.Equal("2", Child(red.ControlCenter, "IntelLine1").GetComponentsInChildren<TextMesh>(true).First(t => t.name == "Level").text);
                 // Queued in order: the spy's sight check, then the shots, then the movement.
                 Assert.Contains("Spy says:\"#2 is a level 2 Guard\".\nMarksman shot at #2 for 3-5 damage", Log(red));
                 int afterShot = guard.HealthValue;

@@ -130,8 +130,10 @@ namespace Tests
         {
             using (TestHost host = new TestHost(3442))
             {
-                SGameManager game = Play(host, "Shooter", "Shield");
+                SGameManager game = Play(host, "Shooter", "Shield", "Laser");
                 host.Step();
+                Transform laser = host.Find<SSpaceshipPart>().Single(p => p.SpaceshipPartEntity.name.StartsWith("SpaceshipPartEntityLaser"))
+                    .GetComponentsInChildren<Transform>(true).Single(t => t.name == "LaserLine");
                 SEnemy[] enemies = host.Find<SEnemy>();
                 Assert.NotEmpty(enemies);
                 Assert.All(enemies, enemy => Assert.False(ScreenManager.Instance.VisibleIngameRect.Contains(enemy.transform.position)));
@@ -142,6 +144,8 @@ namespace Tests
                 Assert.True(game.Score > 0);
                 host.Step();
                 Assert.Contains("gui: Score: " + game.Score, host.Output);
+                host.Seconds(30, () => laser.gameObject.activeInHierarchy);
+                Assert.True(laser.gameObject.activeInHierarchy);
                 host.Seconds(300, () => game.CurrentPhase == SGameManager.Phase.Ended);
                 Assert.Contains("sound hitPlayer0", host.Output);
                 Assert.Contains("gui: Game Over", host.Output);
@@ -156,12 +160,15 @@ namespace Tests
         }
     
         [Fact]
-        public void ShieldLayersGoOneAHitWithPausesBetweenAndComeBack()
+        public void ShieldLayersGoOneAHitWithPausesBetweenAndAreRechargedAndRepaired()
         {
             using (TestHost host = new TestHost(3443))
             {
-                SGameManager game = Play(host, "Shield");
-                SSpaceshipPart part = host.Find<SSpaceshipPart>().Single();
+                // The repairer lies across the ship from the shield, out of the shield's reach.
+                SGameManager game = Play(host, "Shield", "Laser", "Repairer");
+                SSpaceshipPart part = host.Find<SSpaceshipPart>().Single(p => p.name.EndsWith("(Shield)"));
+                SEntity ship = host.Find<SSpaceship>().Single().GetComponentInChildren<SEntity>();
+                ship.TakeDamage();
                 SEntity shield = part.SpaceshipPartEntity;
                 Assert.Equal(2, shield.CurrentShieldPower);
                 shield.TakeDamage();
@@ -174,6 +181,9 @@ namespace Tests
                 Assert.False(shield.IsInvincible);
                 host.Seconds(1.05f);
                 Assert.Contains("sound shieldRechargesPlayer", host.Output);
+                // The repairer beside the ship mends the ship's lost layer.
+                Assert.Contains("sound repairerRepairsPlayer", host.Output);
+                Assert.True(ship.HasMaxShield);
 
                 // Each hit after the pause takes a layer; a hit with no layer left destroys the part.
                 for (int hit = 0; hit < 6 && shield.Alive; hit++)
