@@ -265,7 +265,10 @@ namespace Tests
         public void DebugModeSetsTheEscalationByKeyAndWritesWaveTimes()
         {
             string logs = System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "logs");
-            int filesBefore = System.IO.Directory.Exists(logs) ? System.IO.Directory.GetFiles(logs).Length : 0;
+            if (System.IO.Directory.Exists(logs))
+            {
+                System.IO.Directory.Delete(logs, true);
+            }
             Host.SpaceshipScene.DebugMode = true;
             try
             {
@@ -283,7 +286,7 @@ namespace Tests
                     host.Step();
                     Assert.Contains("log: " + System.DateTime.Now.Year, host.Output);
                 }
-                Assert.Equal(filesBefore + 2, System.IO.Directory.GetFiles(logs).Length);
+                Assert.Equal(new[] { ".csv", ".txt" }, System.IO.Directory.GetFiles(logs).Select(System.IO.Path.GetExtension).OrderBy(e => e));
             }
             finally
             {

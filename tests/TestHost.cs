@@ -71,9 +71,10 @@ namespace Tests
         public void Send(Func<bool> until = null, int maxFrames = 120)
         {
             Tracker.SendFrame(FrameTime);
+            Thread.Sleep(15);
             for (int i = 0; i < maxFrames; i++)
             {
-                Thread.Sleep(5);
+                Thread.Sleep(2);
                 Step();
                 if (until == null ? i >= 2 : until())
                 {
