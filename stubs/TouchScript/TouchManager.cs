@@ -12,7 +12,6 @@ namespace TouchScript
     public class TouchPoint
     {
         public Vector2 Position { get; internal set; }
-        internal Vector2 PreviousPosition;
         internal List<Gesture> Gestures = new List<Gesture>();
     }
 
@@ -70,7 +69,7 @@ namespace TouchScript
                 TouchPoint touch;
                 if (change.Key == Change.Began && !touches.ContainsKey(session))
                 {
-                    touch = new TouchPoint { Position = position, PreviousPosition = position };
+                    touch = new TouchPoint { Position = position };
                     touch.Gestures = HitGestures(position);
                     touches[session] = touch;
                 }
@@ -78,7 +77,6 @@ namespace TouchScript
                 {
                     continue;
                 }
-                touch.PreviousPosition = touch.Position;
                 touch.Position = position;
                 if (change.Key == Change.Ended)
                 {

@@ -133,11 +133,6 @@ namespace UnityEngine
             pendingLevel = index;
         }
 
-        internal static string LevelName(int index)
-        {
-            return scenes[index].Key;
-        }
-
         #region frame loop
 
         public static void Step(float deltaTime)

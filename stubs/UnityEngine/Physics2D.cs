@@ -158,7 +158,6 @@ namespace UnityEngine
 
         public Vector2 velocity { get; set; }
         public float drag { get; set; }
-        public float mass { get; set; } = 1;
         public bool isKinematic { get; set; }
 
         public Vector2 position
@@ -173,7 +172,8 @@ namespace UnityEngine
 
         public void AddForce(Vector2 force, ForceMode2D mode)
         {
-            velocity += force / mass * (mode == ForceMode2D.Impulse ? 1 : Time.fixedDeltaTime);
+            // Bodies weigh one unit.
+            velocity += force * (mode == ForceMode2D.Impulse ? 1 : Time.fixedDeltaTime);
         }
 
         public void MovePosition(Vector2 target)
@@ -261,19 +261,10 @@ namespace UnityEngine
         /// <summary>
         /// The layer collision settings: colliders on these two layers pass through each other.
         /// </summary>
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        public static void IgnoreLayerCollision(int layer1, int layer2)
         {
-            foreach (int pair in new[] { layer1 * 32 + layer2, layer2 * 32 + layer1 })
-            {
-                if (ignore)
-                {
-                    ignoredLayerPairs.Add(pair);
-                }
-                else
-                {
-                    ignoredLayerPairs.Remove(pair);
-                }
-            }
+            ignoredLayerPairs.Add(layer1 * 32 + layer2);
+            ignoredLayerPairs.Add(layer2 * 32 + layer1);
         }
 
         public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore = true)
