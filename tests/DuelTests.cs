@@ -13,29 +13,8 @@ namespace Tests
     {
         private static DGameManager Load(TestHost host, bool touchVersion = false)
         {
-            GeneralGameSettings.Instance.TouchScreenVersion = touchVersion;
-            Application.LoadLevel("Duel");
-            host.Step(2);
+            host.Load("Duel", touchVersion);
             return DGameManager.Instance;
-        }
-
-        private static void Put(TestHost host, int session, int id, Vector3 world)
-        {
-            Vector2 table = host.ToTuio(world);
-            host.Tracker.SetMarker(session, id, table.x, table.y, 0);
-        }
-
-        /// <summary>
-        /// Holds a finger on a button until its press time is over.
-        /// </summary>
-        private static void Press(TestHost host, Transform button)
-        {
-            Vector2 table = host.ToTuio(button.position);
-            host.Tracker.SetTouch(1, table.x, table.y);
-            host.Send();
-            host.Seconds(1.1f);
-            host.Tracker.ReleaseTouch(1);
-            host.Send();
         }
 
         private static Transform Child(Component root, string name)
@@ -57,27 +36,27 @@ namespace Tests
             DGameManager game = Load(host, touchVersion);
             for (int i = 0; i < 5; i++)
             {
-                Put(host, 1 + i, i, new Vector3(-4 + 2 * i, -2.4f));
-                Put(host, 11 + i, 10 + i, new Vector3(-4 + 2 * i, 2.4f));
+                host.Put(1 + i, i, new Vector3(-4 + 2 * i, -2.4f));
+                host.Put(11 + i, 10 + i, new Vector3(-4 + 2 * i, 2.4f));
             }
             host.Send();
             host.Send();
             host.Seconds(0.5f);
             foreach (DPlayer player in game.Players)
             {
-                Press(host, Child(player.ControlCenter, "Done"));
+                host.Press(Child(player.ControlCenter, "Done"));
             }
             host.Seconds(1.2f);
-            Press(host, Child(host.Find<DStartingPlayerChooser>().Single(), "Red starts"));
+            host.Press(Child(host.Find<DStartingPlayerChooser>().Single(), "Red starts"));
             foreach (DPlayer player in game.Players)
             {
                 foreach (DPlayerToken token in player.Tokens)
                 {
-                    Put(host, Session(token), token.MarkerObject.CurrentMarkerId, placement(token));
+                    host.Put(Session(token), token.MarkerObject.CurrentMarkerId, placement(token));
                 }
                 host.Send();
                 host.Send();
-                Press(host, Child(player.ControlCenter, "Done"));
+                host.Press(Child(player.ControlCenter, "Done"));
             }
             return game;
         }
@@ -100,7 +79,7 @@ namespace Tests
 
         private static void Move(TestHost host, DPlayerToken token, Vector3 by)
         {
-            Put(host, Session(token), token.MarkerObject.CurrentMarkerId, token.MarkerObject.MarkerPosition + by);
+            host.Put(Session(token), token.MarkerObject.CurrentMarkerId, token.MarkerObject.MarkerPosition + by);
             host.Send();
             host.Send();
         }
@@ -113,8 +92,8 @@ namespace Tests
                 DGameManager game = Load(host);
                 for (int i = 0; i < 5; i++)
                 {
-                    Put(host, 1 + i, i, new Vector3(-4 + 2 * i, -2.4f));
-                    Put(host, 11 + i, 10 + i, new Vector3(-4 + 2 * i, 2.4f));
+                    host.Put(1 + i, i, new Vector3(-4 + 2 * i, -2.4f));
+                    host.Put(11 + i, 10 + i, new Vector3(-4 + 2 * i, 2.4f));
                 }
                 host.Send();
                 host.Send();
@@ -137,15 +116,15 @@ namespace Tests
 
                 foreach (DPlayer player in game.Players)
                 {
-                    Press(host, Child(player.ControlCenter, "Done"));
+                    host.Press(Child(player.ControlCenter, "Done"));
                 }
                 Assert.Contains("text StartingPlayerChooser/Blue starts/Label: Blue\nstarts", host.Output);
                 host.Seconds(1.2f);
-                Press(host, Child(host.Find<DStartingPlayerChooser>().Single(), "Random"));
+                host.Press(Child(host.Find<DStartingPlayerChooser>().Single(), "Random"));
                 Assert.Equal(DGameManager.Phase.Placement, game.CurrentPhase);
                 DPlayer first = game.Players[game.CurrentTurnPlayerIndex];
 
-                Press(host, Child(first.OtherPlayer.ControlCenter, "Done"));
+                host.Press(Child(first.OtherPlayer.ControlCenter, "Done"));
                 Assert.Same(first, game.Players[game.CurrentTurnPlayerIndex]);
                 // A token next to an enemy token keeps Done away until it moves off again.
                 DPlayerToken placed = first.Tokens.First();
@@ -154,10 +133,10 @@ namespace Tests
                 Assert.False(Child(first.ControlCenter, "Done").gameObject.activeInHierarchy);
                 Move(host, placed, new Vector3(0, first.SideSign * 2.6f));
                 Assert.True(Child(first.ControlCenter, "Done").gameObject.activeInHierarchy);
-                Press(host, Child(first.ControlCenter, "Done"));
+                host.Press(Child(first.ControlCenter, "Done"));
                 Assert.False(placed.Moveable);
                 Assert.Same(first.OtherPlayer, game.Players[game.CurrentTurnPlayerIndex]);
-                Press(host, Child(first.OtherPlayer.ControlCenter, "Done"));
+                host.Press(Child(first.OtherPlayer.ControlCenter, "Done"));
                 Assert.Equal(DGameManager.Phase.Play, game.CurrentPhase);
                 Assert.Same(first, game.Players[game.CurrentTurnPlayerIndex]);
                 Assert.Contains("--- Your turn starts. ---", Log(first));
@@ -183,7 +162,7 @@ namespace Tests
 
                 Move(host, attacker, new Vector3(0.5f, 0));
                 Assert.Equal(0.5f, attacker.transform.position.x, 2);
-                Press(host, Child(attacker, "Attack(Clone)"));
+                host.Press(Child(attacker, "Attack(Clone)"));
                 host.Seconds(2.5f);
                 // The counterattack is inserted right after the attack that caused it.
                 Assert.Contains("Attacker attacked #2 for 2 damage\n#2 counterattacked for", Log(red));
@@ -217,21 +196,21 @@ namespace Tests
                 // Red's marksman shoots Blue's at the start of the turn; Red then skips attacking.
                 host.Seconds(1.5f);
                 Assert.True(marksman.Dead);
-                Press(host, Child(red.ControlCenter, "Done"));
+                host.Press(Child(red.ControlCenter, "Done"));
                 host.Seconds(3);
                 Assert.Contains("#1 died.", Log(red));
                 Assert.Contains("Marksman died.", Log(red.OtherPlayer));
                 Assert.True(marksman == null);
                 Assert.Equal(4, red.OtherPlayer.Tokens.Count());
 
-                Put(host, 30, 10, new Vector3(0, 2.4f));
+                host.Put(30, 10, new Vector3(0, 2.4f));
                 host.Send();
                 host.Send();
                 Assert.Equal(4, red.OtherPlayer.Tokens.Count());
                 Assert.DoesNotContain("Marker with ID #10", host.Output);
 
                 Release(host, red.OtherPlayer);
-                Press(host, Child(red.OtherPlayer.ControlCenter, "Done"));
+                host.Press(Child(red.OtherPlayer.ControlCenter, "Done"));
                 host.Seconds(3);
                 Assert.Equal(DGameManager.Phase.Ended, game.CurrentPhase);
                 Assert.Contains("text TurnIndicator/PlacementText0: Red wins!", host.Output);
@@ -255,7 +234,7 @@ namespace Tests
                 Vector3 before = ninja.transform.position;
                 Move(host, ninja, new Vector3(0, 0.45f));
                 Assert.Equal(before.y + 0.45f, ninja.transform.position.y, 2);
-                Press(host, Child(red.OtherPlayer.ControlCenter, "Done"));
+                host.Press(Child(red.OtherPlayer.ControlCenter, "Done"));
                 host.Seconds(1.5f);
                 Assert.Contains("1) Move a token.", host.Output);
 
@@ -297,10 +276,10 @@ namespace Tests
                 Assert.False(game.HideTokenInfoWhenMoving);
                 foreach (DPlayer player in game.Players)
                 {
-                    Press(host, Child(player.ControlCenter, "Done"));
+                    host.Press(Child(player.ControlCenter, "Done"));
                 }
                 host.Seconds(1.2f);
-                Press(host, Child(host.Find<DStartingPlayerChooser>().Single(), "Red starts"));
+                host.Press(Child(host.Find<DStartingPlayerChooser>().Single(), "Red starts"));
                 Assert.Equal(DGameManager.Phase.Placement, game.CurrentPhase);
 
                 // Red's finger drags its token rightwards; past the middle of the table it is ignored.
@@ -317,8 +296,8 @@ namespace Tests
                 Assert.InRange(token.transform.position.x, -0.5f, 0.5f);
                 Assert.Equal(start.y, token.transform.position.y, 2);
 
-                Press(host, Child(game.Players[0].ControlCenter, "Done"));
-                Press(host, Child(game.Players[1].ControlCenter, "Done"));
+                host.Press(Child(game.Players[0].ControlCenter, "Done"));
+                host.Press(Child(game.Players[1].ControlCenter, "Done"));
                 Assert.Equal(DGameManager.Phase.Play, game.CurrentPhase);
             }
         }

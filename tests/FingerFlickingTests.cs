@@ -14,9 +14,7 @@ namespace Tests
 
         private static FGameManager Load(TestHost host, bool touchVersion = false)
         {
-            GeneralGameSettings.Instance.TouchScreenVersion = touchVersion;
-            Application.LoadLevel("FingerFlicking");
-            host.Step(2);
+            host.Load("FingerFlicking", touchVersion);
             return FGameManager.Instance;
         }
 
@@ -32,8 +30,7 @@ namespace Tests
         /// </summary>
         private static void Put(TestHost host, int session, int id, Vector3 world)
         {
-            Vector2 table = host.ToTuio(world);
-            host.Tracker.SetMarker(session, id, table.x, table.y, 0);
+            host.Put(session, id, world);
             host.Send();
             host.Send();
         }

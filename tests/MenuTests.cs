@@ -77,16 +77,6 @@ namespace Tests
             host.Send();
         }
 
-        private static void Press(TestHost host, Transform button)
-        {
-            Vector2 touch = host.ToTuio(button.position);
-            host.Tracker.SetTouch(1, touch.x, touch.y);
-            host.Send();
-            host.Seconds(1.1f);
-            host.Tracker.ReleaseTouch(1);
-            host.Send();
-        }
-
         [Theory]
         [InlineData("FingerFlicking")]
         [InlineData("Duel")]
@@ -109,11 +99,11 @@ namespace Tests
                 host.Tracker.SetMarker(9, 50, 0.5f, 0.5f, 0);
                 HoldStill(host);
                 Assert.Contains("text IngameMenuMarker(Clone)/Buttons/Restart/Label: Restart", host.Output);
-                Press(host, host.Find<IngameMenuMarker>().Single().GetComponentsInChildren<Transform>().Single(t => t.name == "Restart"));
+                host.Press(host.Find<IngameMenuMarker>().Single().GetComponentsInChildren<Transform>().Single(t => t.name == "Restart"));
                 Assert.Equal(2, host.Output.Split('\n').Count(line => line == "scene " + game));
 
                 HoldStill(host);
-                Press(host, host.Find<IngameMenuMarker>().Single().GetComponentsInChildren<Transform>().Single(t => t.name == "Menu"));
+                host.Press(host.Find<IngameMenuMarker>().Single().GetComponentsInChildren<Transform>().Single(t => t.name == "Menu"));
                 Assert.Equal("scene Menu", host.Output.Split('\n').Last(line => line.StartsWith("scene")));
             }
         }

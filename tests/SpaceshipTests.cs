@@ -12,16 +12,8 @@ namespace Tests
     {
         private static SGameManager Load(TestHost host, bool touchVersion = false)
         {
-            GeneralGameSettings.Instance.TouchScreenVersion = touchVersion;
-            Application.LoadLevel("Spaceship");
-            host.Step(2);
+            host.Load("Spaceship", touchVersion);
             return SGameManager.Instance;
-        }
-
-        private static void Put(TestHost host, int session, int id, Vector3 world)
-        {
-            Vector2 table = host.ToTuio(world);
-            host.Tracker.SetMarker(session, id, table.x, table.y, 0);
         }
 
         private static void Drag(TestHost host, Vector3 from, Vector3 to)
@@ -32,16 +24,6 @@ namespace Tests
                 host.Tracker.SetTouch(1, touch.x, touch.y);
                 host.Send();
             }
-            host.Tracker.ReleaseTouch(1);
-            host.Send();
-        }
-
-        private static void Press(TestHost host, Transform button)
-        {
-            Vector2 table = host.ToTuio(button.position);
-            host.Tracker.SetTouch(1, table.x, table.y);
-            host.Send();
-            host.Seconds(1.1f);
             host.Tracker.ReleaseTouch(1);
             host.Send();
         }
@@ -63,10 +45,10 @@ namespace Tests
         private static SGameManager Play(TestHost host, params string[] kinds)
         {
             SGameManager game = Load(host);
-            Put(host, 1, 20, Vector3.zero);
+            host.Put(1, 20, Vector3.zero);
             for (int i = 0; i < kinds.Length; i++)
             {
-                Put(host, 2 + i, 30 + i, PartPosition(i));
+                host.Put(2 + i, 30 + i, PartPosition(i));
             }
             host.Send();
             host.Send();
@@ -75,7 +57,7 @@ namespace Tests
                 Drag(host, Palette(host, kinds[i]).transform.position, PartPosition(i));
             }
             host.Step();
-            Press(host, StartButton(host));
+            host.Press(StartButton(host));
             return game;
         }
 
@@ -90,8 +72,8 @@ namespace Tests
             using (TestHost host = new TestHost(3441))
             {
                 SGameManager game = Load(host);
-                Put(host, 1, 20, Vector3.zero);
-                Put(host, 2, 30, new Vector3(1.5f, 0));
+                host.Put(1, 20, Vector3.zero);
+                host.Put(2, 30, new Vector3(1.5f, 0));
                 host.Send();
                 host.Send();
                 Assert.Contains("text SpaceshipPart(Clone)/Unassigned/Empty: drag a part here", host.Output);
@@ -104,7 +86,7 @@ namespace Tests
                 Assert.NotNull(StartButton(host));
 
                 // A part within reach of two ships is not ready.
-                Put(host, 3, 21, new Vector3(3, 0));
+                host.Put(3, 21, new Vector3(3, 0));
                 host.Send();
                 host.Send();
                 Assert.False(part.Ready);
@@ -112,7 +94,7 @@ namespace Tests
                 host.Tracker.RemoveMarker(3);
                 host.Send(() => StartButton(host) != null);
 
-                Press(host, StartButton(host));
+                host.Press(StartButton(host));
                 Assert.Equal(SGameManager.Phase.Playing, game.CurrentPhase);
                 Assert.Equal("Spaceship Part #1-1 (Shooter)", part.name);
                 Assert.Equal("Spaceship #1", host.Find<SSpaceship>().Single().name);
@@ -152,7 +134,7 @@ namespace Tests
                 Assert.Empty(host.Find<SSpaceshipPart>());
 
                 // The destroyed ship and parts keep their markers from coming back.
-                Put(host, 9, 20, new Vector3(-3, 0));
+                host.Put(9, 20, new Vector3(-3, 0));
                 host.Send();
                 host.Send();
                 Assert.Empty(host.Find<SSpaceship>());
@@ -205,7 +187,7 @@ namespace Tests
             using (TestHost host = new TestHost(3444))
             {
                 SGameManager game = Play(host, "Shooter");
-                Put(host, 9, 21, new Vector3(-5, 3));
+                host.Put(9, 21, new Vector3(-5, 3));
                 host.Send(() => game.GamePaused);
                 host.Step();
                 Assert.Equal(0, game.IngameDeltaTime);

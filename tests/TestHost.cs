@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Assets.Scripts.General;
 using Host;
 using Tracker;
 using UnityEngine;
@@ -81,6 +82,35 @@ namespace Tests
                     return;
                 }
             }
+        }
+
+        public void Load(string scene, bool touchVersion)
+        {
+            GeneralGameSettings.Instance.TouchScreenVersion = touchVersion;
+            Application.LoadLevel(scene);
+            Step(2);
+        }
+
+        /// <summary>
+        /// Puts a marker at a world point, for the next frame the tracker sends.
+        /// </summary>
+        public void Put(int session, int id, Vector3 world)
+        {
+            Vector2 table = ToTuio(world);
+            Tracker.SetMarker(session, id, table.x, table.y, 0);
+        }
+
+        /// <summary>
+        /// Holds a finger on a button until its press time is over, then lifts it.
+        /// </summary>
+        public void Press(Transform button)
+        {
+            Vector2 table = ToTuio(button.position);
+            Tracker.SetTouch(1, table.x, table.y);
+            Send();
+            Seconds(1.1f);
+            Tracker.ReleaseTouch(1);
+            Send();
         }
 
         /// <summary>
