@@ -5,18 +5,7 @@ namespace Assets.Scripts.HelperBehaviours {
   /// A singleton that survives scene loads. The first instance stays; the copies that later loads
   /// of its scene bring along destroy themselves.
   /// </summary>
-  public class PersistentSingletonMonoBehaviour<T> : MonoBehaviourBase where T : PersistentSingletonMonoBehaviour<T> {
-    private static T instance;
-
-    public static T Instance {
-      get {
-        if (instance == null) {
-          instance = FindObjectOfType<T>();
-        }
-        return instance;
-      }
-    }
-
+  public class PersistentSingletonMonoBehaviour<T> : SingletonMonoBehaviour<T> where T : PersistentSingletonMonoBehaviour<T> {
     private void Awake() {
       if (Instance != this) {
         Destroy(gameObject);
