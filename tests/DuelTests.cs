@@ -301,5 +301,30 @@ namespace Tests
                 Assert.Equal(DGameManager.Phase.Play, game.CurrentPhase);
             }
         }
+    
+        [Fact]
+        public void IntelAboutSwitchedTokensIsMarkedCorruptedWhenTheyAreIdentifiedAgain()
+        {
+            using (TestHost host = new TestHost(3436))
+            {
+                DGameManager game = Play(host, token => Apart(token, DPlayerClass.Type.Attacker, new Vector3(0, token.Player.SideSign * 3)));
+                DPlayer red = game.Players[0];
+                DPlayerToken ninja = Token(game, 1, DPlayerClass.Type.Ninja);
+                DPlayerToken guard = Token(game, 1, DPlayerClass.Type.Guard);
+                System.Func<DPlayerToken, TextMesh> damageTaken = token => Child(red.ControlCenter, "IntelLine" + token.LocalMarkerIndex)
+                    .GetComponentsInChildren<TextMesh>(true).First(t => t.name == "DamageTaken");
+
+                ninja.IdentifiedBySelf();
+                red.OtherPlayer.ControlCenter.NinjaSwitch(ninja, guard);
+                Assert.Equal(Color.white, damageTaken(ninja).color);
+                // Red knew the token as a ninja; now it is a guard, so what Red knows of it is corrupted.
+                ninja.IdentifiedBySelf();
+                Assert.Equal(Color.red, damageTaken(ninja).color);
+                // The other token's corruption waits until Red first identifies it.
+                Assert.Equal(Color.white, damageTaken(guard).color);
+                guard.IdentifiedBySelf();
+                Assert.Equal(Color.red, damageTaken(guard).color);
+            }
+        }
     }
 }
