@@ -1,7 +1,7 @@
 // Part of the host: the Spaceship scene. Ships are markers 20-21, parts 30-35. Player entities lie on layer 12, enemies
-// on 13, their projectiles on 14 and 15; projectiles pass through their own side. The repairer's range feeler lies on
-// layer 16 and meets only the player's entities; it carries a rigidbody of its own, so that only its trigger container
-// hears of what enters it.
+// on 13, their projectiles on 14 and 15; projectiles pass through their own side. The range feelers of the repairer
+// and of the enemy's rockets lie on layers 16 and 17 and meet only the player's entities; each carries a rigidbody of its
+// own, so that only its trigger container hears of what enters it.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -29,6 +29,7 @@ namespace Host
         private const int PlayerProjectileLayer = 14;
         private const int EnemyProjectileLayer = 15;
         private const int FeelerLayer = 16;
+        private const int EnemyFeelerLayer = 17;
 
         /// <summary>
         /// SSpawnManager's debug switches: number keys set the escalation level, and the wave times are written to
@@ -39,16 +40,17 @@ namespace Host
         public static void Build()
         {
             // Touches pass through the range feelers.
-            Scenes.BuildCommon(~(1 << FeelerLayer));
-            string[] layers = { "PlayerEntities", "EnemyEntities", "PlayerProjectiles", "EnemyProjectiles", "Feelers" };
+            Scenes.BuildCommon(~(1 << FeelerLayer | 1 << EnemyFeelerLayer));
+            string[] layers = { "PlayerEntities", "EnemyEntities", "PlayerProjectiles", "EnemyProjectiles", "Feelers", "EnemyFeelers" };
             layers.CopyTo(Engine.LayerNames, PlayerLayer);
             foreach (int[] pair in new[] { new[] { 12, 14 }, new[] { 13, 15 }, new[] { 14, 15 }, new[] { 14, 14 }, new[] { 15, 15 } })
             {
                 Physics2D.IgnoreLayerCollision(pair[0], pair[1]);
             }
-            foreach (int layer in new[] { 0, 13, 14, 15, 16 })
+            foreach (int layer in new[] { 0, 13, 14, 15, 16, 17 })
             {
                 Physics2D.IgnoreLayerCollision(FeelerLayer, layer);
+                Physics2D.IgnoreLayerCollision(EnemyFeelerLayer, layer);
             }
 
             Add<SGameSettings>(Create("GameSettings"));
@@ -187,14 +189,21 @@ namespace Host
                 "delay", delay);
         }
 
-        private static SProjectile Projectile(string name, int layer, ParticleSystem explosion)
+        private static SProjectile Projectile(string name, int layer, ParticleSystem explosion, bool rocket = false)
         {
             return Prefab(name, p =>
             {
                 p.layer = layer;
                 Add<CircleCollider2D>(p, "isTrigger", true).radius = 0.15f;
                 Add<Rigidbody2D>(p, "isKinematic", true);
-                Add<SMoveForwardConstantly>(p, "speed", 6f);
+                if (rocket)
+                {
+                    Add<SProjectileRocket>(p, "rangeTriggerContainer", Feeler(p.transform, 3, EnemyFeelerLayer), "speed", 3f, "turnSpeed", 90f);
+                }
+                else
+                {
+                    Add<SMoveForwardConstantly>(p, "speed", 6f);
+                }
                 Add<SProjectile>(p, "removalBorderOffset", 1f, "particleSystemExplosionPrefab", explosion);
             }).GetComponent<SProjectile>();
         }
@@ -202,10 +211,10 @@ namespace Host
         /// <summary>
         /// A range feeler on a layer of its own that meets only the player's entities.
         /// </summary>
-        private static TriggerContainer2D Feeler(Transform parent, float radius)
+        private static TriggerContainer2D Feeler(Transform parent, float radius, int layer = FeelerLayer)
         {
             GameObject feeler = Create("Range", parent);
-            feeler.layer = FeelerLayer;
+            feeler.layer = layer;
             Add<CircleCollider2D>(feeler, "isTrigger", true).radius = radius;
             Add<Rigidbody2D>(feeler, "isKinematic", true);
             return Add<TriggerContainer2D>(feeler);
@@ -243,6 +252,12 @@ namespace Host
                 Add<SEnemyJumper>(e, "speed", 6f, "initialTurnTime", new BetweenFloat(0, 1));
                 Shooter(e, enemyShot, 2);
             });
+            SProjectile rocket = Projectile("Rocket", EnemyProjectileLayer, explosion, true);
+            SEnemy launcher = Enemy("RocketLauncher", explosion, 1, 30, e =>
+            {
+                Add<SRotateConstantly>(e, "rotationSpeed", new BetweenFloat(20, 40), "canMirror", true);
+                Shooter(e, rocket, 3);
+            });
 
             Type waveType = typeof(SSpawnManager).GetNestedType("Wave", BindingFlags.NonPublic);
             Type groupType = typeof(SSpawnManager).GetNestedType("Group", BindingFlags.NonPublic);
@@ -263,7 +278,8 @@ namespace Host
                 wave("Two chasers", 0, 6, new[] { chaser, chaser }, groups(0, new SEnemy[0])),
                 wave("Swarm", 0, 6, new SEnemy[0], groups(1, new[] { swarmer, swarmer, swarmer })),
                 wave("Jumper", 1, 8, new[] { jumper, chaser }, groups(0, new SEnemy[0])),
-                wave("Jumpers and swarm", 2, 10, new[] { jumper, jumper }, groups(1, new[] { swarmer, swarmer, swarmer }))
+                wave("Jumpers and swarm", 2, 10, new[] { jumper, jumper }, groups(1, new[] { swarmer, swarmer, swarmer })),
+                wave("Rocket launcher", 2, 10, new[] { launcher, chaser }, groups(0, new SEnemy[0]))
             };
             Array waveArray = Array.CreateInstance(waveType, waves.Length);
             Array.Copy(waves, waveArray, waves.Length);

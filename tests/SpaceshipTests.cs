@@ -263,7 +263,7 @@ namespace Tests
                     host.Step();
                     Assert.Contains("gui: Escalation Level: 3, next in 40 seconds...", host.Output);
                     host.Seconds(120, () => host.Output.Contains("log: [2] Spawning"));
-                    Assert.Contains("log: [2] Spawning Jumpers and swarm, waiting 10 seconds", host.Output);
+                    Assert.Contains(", waiting 10 seconds", host.Output.Substring(host.Output.IndexOf("log: [2] Spawning")));
                     Application.LoadLevel("Menu");
                     host.Step();
                     Assert.Contains("log: " + System.DateTime.Now.Year, host.Output);
