@@ -52,7 +52,7 @@ namespace UnityEngine
 
         public static bool QuitRequested { get; internal set; }
 
-        public static int LoadedLevel { get; private set; }
+        internal static int LoadedLevel { get; private set; }
 
         /// <summary>
         /// Run once a frame after LateUpdate, for the libraries' own per-frame work.
@@ -99,7 +99,7 @@ namespace UnityEngine
             }
         }
 
-        public static void Print(string line)
+        internal static void Print(string line)
         {
             lock (scenes)
             {

@@ -255,9 +255,15 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>
+    /// A placeholder clip that plays for a second.
+    /// </summary>
     public class AudioClip : Object
     {
-        public float length { get; set; } = 1;
+        internal float length
+        {
+            get { return 1; }
+        }
     }
 
     /// <summary>

@@ -229,7 +229,6 @@ namespace UnityEngine
         public float orthographicSize
         {
             get { return size; }
-            set { size = value; }
         }
 
         public Color backgroundColor { get; set; }
