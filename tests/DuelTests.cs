@@ -61,10 +61,15 @@ namespace Tests
             return game;
         }
 
+        /// <summary>
+        /// The token of the given class at the position, the others behind it; the marksman and the
+        /// spy in line behind the middle, so that they see past a token there.
+        /// </summary>
         private static Vector3 Apart(DPlayerToken token, DPlayerClass.Type type, Vector3 position)
         {
-            int row = (int)token.PlayerClass.ClassType - (token.PlayerClass.ClassType > type ? 1 : 0);
-            return token.PlayerClass.ClassType == type ? position : new Vector3(-2.7f + 1.8f * row, 4.4f * token.Player.SideSign);
+            float[] columns = { -2.7f, 2.7f, 0, 1.35f, 0 };
+            DPlayerClass.Type own = token.PlayerClass.ClassType;
+            return own == type ? position : new Vector3(columns[(int)own], (own == DPlayerClass.Type.Spy ? 3.2f : 4.4f) * token.Player.SideSign);
         }
 
         private static string Log(DPlayer player)
@@ -307,7 +312,7 @@ namespace Tests
         {
             using (TestHost host = new TestHost(3436))
             {
-                DGameManager game = Play(host, token => Apart(token, DPlayerClass.Type.Attacker, new Vector3(0, token.Player.SideSign * 3)));
+                DGameManager game = Play(host, token => Apart(token, DPlayerClass.Type.Attacker, new Vector3(0, token.Player.SideSign * 2)));
                 DPlayer red = game.Players[0];
                 DPlayerToken ninja = Token(game, 1, DPlayerClass.Type.Ninja);
                 DPlayerToken guard = Token(game, 1, DPlayerClass.Type.Guard);

@@ -71,17 +71,21 @@ namespace Tests
         {
             using (TestHost host = new TestHost(3441))
             {
+                // The part lies within reach of the palette's Shooter slot, which is refilled during the drag.
                 SGameManager game = Load(host);
                 host.Put(1, 20, Vector3.zero);
-                host.Put(2, 30, new Vector3(1.5f, 0));
+                host.Put(2, 30, new Vector3(1.5f, -1.5f));
                 host.Send();
                 host.Send();
                 Assert.Contains("text SpaceshipPart(Clone)/Unassigned/Empty: drag a part here", host.Output);
                 Assert.Null(StartButton(host));
 
-                Drag(host, Palette(host, "Shooter").transform.position, new Vector3(1.5f, 0));
+                Drag(host, Palette(host, "Shooter").transform.position, new Vector3(1.5f, -1.5f));
                 SSpaceshipPart part = host.Find<SSpaceshipPart>().Single();
                 Assert.StartsWith("SpaceshipPartEntityShooter", part.SpaceshipPartEntity.name);
+                // The slot gives a piece for every drag.
+                Drag(host, Palette(host, "Shooter").transform.position, new Vector3(-6, 2));
+                Drag(host, Palette(host, "Shooter").transform.position, new Vector3(-6, 2));
                 host.Step();
                 Assert.NotNull(StartButton(host));
 
@@ -98,6 +102,9 @@ namespace Tests
                 Assert.Equal(SGameManager.Phase.Playing, game.CurrentPhase);
                 Assert.Equal("Spaceship Part #1-1 (Shooter)", part.name);
                 Assert.Equal("Spaceship #1", host.Find<SSpaceship>().Single().name);
+                int started = host.Output.Length;
+                host.Seconds(3.6f);
+                Assert.Contains("sound projectileFiredPlayer0", host.Output.Substring(started));
 
                 // The part marker keeps its entity for the next round.
                 Application.LoadLevel("Spaceship");
@@ -128,6 +135,15 @@ namespace Tests
                 Assert.Contains("gui: Score: " + game.Score, host.Output);
                 host.Seconds(30, () => laser.gameObject.activeInHierarchy);
                 Assert.True(laser.gameObject.activeInHierarchy);
+                // The lit laser hits only what lies on its line, and ends far out when nothing lies there.
+                Transform[] parts = laser.parent.GetComponentsInChildren<Transform>(true);
+                Transform muzzle = parts.Single(t => t.name == "Muzzle"), hit = parts.Single(t => t.name == "Target");
+                for (int frame = 0; frame < 60 && laser.gameObject.activeInHierarchy; frame++)
+                {
+                    host.Step();
+                    Vector3 end = hit.position, along = end - muzzle.position;
+                    Assert.True(Vector3.Distance(end, muzzle.right * 100) < 0.01f || Mathf.Abs(muzzle.right.x * along.y - muzzle.right.y * along.x) < 0.01f);
+                }
                 host.Seconds(300, () => game.CurrentPhase == SGameManager.Phase.Ended);
                 Assert.Contains("sound hitPlayer0", host.Output);
                 Assert.Contains("gui: Game Over", host.Output);
@@ -264,7 +280,8 @@ namespace Tests
                     Assert.Contains("gui: Escalation Level: 3, next in 40 seconds...", host.Output);
                     host.Seconds(120, () => host.Output.Contains("log: [2] Spawning"));
                     Assert.Contains(", waiting 10 seconds", host.Output.Substring(host.Output.IndexOf("log: [2] Spawning")));
-                    Application.LoadLevel("Menu");
+                    // Quitting during play destroys the scene, which writes the statistics.
+                    Engine.QueueKey(KeyCode.Escape);
                     host.Step();
                     Assert.Contains("log: " + System.DateTime.Now.Year, host.Output);
                 }

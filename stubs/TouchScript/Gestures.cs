@@ -33,10 +33,12 @@ namespace TouchScript.Gestures
         }
 
         private readonly List<TouchPoint> activeTouches = new List<TouchPoint>();
+        [NonSerialized]
         private Vector2 lastScreenPosition;
 
         public event EventHandler<GestureStateChangeEventArgs> StateChanged;
 
+        [field: NonSerialized]
         public GestureState State { get; private set; }
 
         public IList<TouchPoint> ActiveTouches
@@ -171,7 +173,9 @@ namespace TouchScript.Gestures
     /// </summary>
     public class TapGesture : Gesture
     {
+        [NonSerialized]
         private float beganAt;
+        [NonSerialized]
         private Vector2 beganAtPosition;
 
         public event EventHandler<EventArgs> Tapped;
@@ -207,10 +211,14 @@ namespace TouchScript.Gestures
     {
         private const float MovementThreshold = 20;
 
+        [NonSerialized]
         private Vector2 startPosition;
+        [NonSerialized]
         private Vector2 previousPosition;
 
+        [field: NonSerialized]
         public Vector3 WorldDeltaPosition { get; private set; }
+        [field: NonSerialized]
         public Vector3 LocalDeltaPosition { get; private set; }
 
         protected override void TouchBegan(TouchPoint touch)
@@ -260,8 +268,10 @@ namespace TouchScript.Gestures
     /// </summary>
     public class RotateGesture : Gesture
     {
+        [NonSerialized]
         private float previousAngle;
 
+        [field: NonSerialized]
         public float DeltaRotation { get; private set; }
 
         private float Angle
@@ -321,6 +331,7 @@ namespace TouchScript.Gestures
 
         public event EventHandler<EventArgs> Flicked;
 
+        [field: NonSerialized]
         public Vector2 ScreenFlickVector { get; private set; }
 
         protected override void TouchBegan(TouchPoint touch)

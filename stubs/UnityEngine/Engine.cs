@@ -178,6 +178,14 @@ namespace UnityEngine
                 }
             }
             while (ProcessPendingLoad());
+            if (QuitRequested)
+            {
+                // Quitting destroys every object, persistent ones too, as the player does.
+                foreach (GameObject root in SceneObjects().Where(o => o.transform.parent == null).ToList())
+                {
+                    DestroyNow(root);
+                }
+            }
         }
 
         internal static bool IsKeyDown(KeyCode key)

@@ -296,8 +296,9 @@ namespace UnityEngine
             Vector2 unit = direction.normalized;
             foreach (Collider2D collider in ActiveColliders().Where(c => (layerMask & (1 << c.gameObject.layer)) != 0))
             {
+                // A miss is an infinite distance, which an infinite ray must not count as a hit.
                 float hit = collider.Cast(origin, unit);
-                if (hit <= distance)
+                if (hit <= distance && !float.IsPositiveInfinity(hit))
                 {
                     yield return new RaycastHit2D { collider = collider, point = origin + unit * hit, distance = hit };
                 }
