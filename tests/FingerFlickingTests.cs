@@ -61,7 +61,8 @@ namespace Tests
                 Assert.Equal(area.ScorePerSecond, red.ScoreGainPerSecond);
                 Assert.InRange(red.Score, 1.8f * area.ScorePerSecond, 2.2f * area.ScorePerSecond);
                 Assert.Contains(string.Format("gui: Red: {0} (+{1}/s)", red.ScoreEffective, area.ScorePerSecond), host.Output);
-                Assert.NotEqual(background, Camera.main.backgroundColor);
+                // The background leans toward the trailing player's colour, Blue's.
+                Assert.True(Camera.main.backgroundColor.b > background.b && Camera.main.backgroundColor.b > Camera.main.backgroundColor.r);
 
                 host.Seconds(8);
                 Assert.Contains("gui: You can place 1 new tokens here!", host.Output);

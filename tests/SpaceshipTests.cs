@@ -202,15 +202,34 @@ namespace Tests
         {
             using (TestHost host = new TestHost(3444))
             {
-                SGameManager game = Play(host, "Shooter");
+                SGameManager game = Play(host, "Laser");
+                Transform[] laser = host.Find<SSpaceshipPart>().Single().GetComponentsInChildren<Transform>(true);
+                Transform line = laser.Single(t => t.name == "LaserLine"), hit = laser.Single(t => t.name == "Target");
+                host.Seconds(60, () => line.gameObject.activeInHierarchy);
                 host.Put(9, 21, new Vector3(-5, 3));
                 host.Send(() => game.GamePaused);
                 host.Step();
                 Assert.Equal(0, game.IngameDeltaTime);
                 Assert.Contains("gui: Marker #21 currently\nnot accepted here", host.Output);
+                // During the pause the lit laser is turned onto an enemy.
+                Vector3 aim = host.Find<SEnemy>().First().transform.position - PartPosition(0);
+                Vector2 part = host.ToTuio(PartPosition(0));
+                host.Tracker.SetMarker(2, 30, part.x, part.y, -Mathf.Atan2(aim.y, aim.x) * Mathf.Rad2Deg);
+                host.Send();
+                Assert.Contains(host.Find<SEnemy>(), e => Vector3.Distance(e.transform.position, hit.position) < 0.6f);
+                // Nothing spawns, moves or is destroyed while the game is paused.
+                SEnemy[] enemies = host.Find<SEnemy>();
+                Vector3[] positions = enemies.Select(e => e.transform.position).ToArray();
+                int score = game.Score;
+                host.Seconds(15);
+                Assert.Equal(enemies, host.Find<SEnemy>());
+                Assert.Equal(positions, enemies.Select(e => e.transform.position));
+                Assert.Equal(score, game.Score);
                 host.Tracker.RemoveMarker(9);
                 host.Send(() => !game.GamePaused);
                 Assert.False(game.GamePaused);
+                host.Seconds(15);
+                Assert.NotEqual(score, game.Score);
             }
         }
 
@@ -278,6 +297,14 @@ namespace Tests
                     host.Step();
                     host.Step();
                     Assert.Contains("gui: Escalation Level: 3, next in 40 seconds...", host.Output);
+                    // The escalation countdown stands still while the game is paused.
+                    host.Put(9, 21, new Vector3(-5, 3));
+                    host.Send(() => game.GamePaused);
+                    int paused = host.Output.Length;
+                    host.Seconds(2);
+                    Assert.DoesNotContain("next in 39 seconds", host.Output.Substring(paused));
+                    host.Tracker.RemoveMarker(9);
+                    host.Send(() => !game.GamePaused);
                     host.Seconds(120, () => host.Output.Contains("log: [2] Spawning"));
                     Assert.Contains(", waiting 10 seconds", host.Output.Substring(host.Output.IndexOf("log: [2] Spawning")));
                     // Quitting during play destroys the scene, which writes the statistics.

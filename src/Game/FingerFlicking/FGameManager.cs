@@ -169,11 +169,11 @@ namespace Assets.Scripts.Game.FingerFlicking
         {
             // Assumes at least two players. A playerCount below 2 would throw here every frame.
             float scoreDifference = Players[0].Score - Players[1].Score;
-            // At a tie the difference is 0, so the colour is player 1's, but the lerp weight is
+            // At a tie the difference is 0, so the colour is player 0's, but the lerp weight is
             // also 0, so the default colour shows.
             Color loserColor = scoreDifference > 0
-                ? Players[0].LightestColor
-                : Players[1].LightestColor;
+                ? Players[1].LightestColor
+                : Players[0].LightestColor;
 
             // The weight grows linearly with the gap and caps at 1. With the default 200, a
             // 50-point lead gives a 0.25 blend.

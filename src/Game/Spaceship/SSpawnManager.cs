@@ -175,7 +175,7 @@ namespace Assets.Scripts.Game.Spaceship
             }
             debugTotalTimeInSeconds += gameManager.IngameDeltaTime;
             debugCurrentWaveTime += gameManager.IngameDeltaTime;
-            if (nextEscalationLevelCountdown.Update())
+            if (nextEscalationLevelCountdown.Update(gameManager.IngameDeltaTime))
             {
                 escalationLevel++;
                 nextEscalationLevelCountdown.Reset(GetTimeToNextEscalationLevel());
@@ -190,9 +190,7 @@ namespace Assets.Scripts.Game.Spaceship
                 // waiting for all enemies to be destroyed
                 timeoutUntilNextEnemies = float.PositiveInfinity;
             }
-            // Counts down with Time.deltaTime, not the in-game delta used for the escalation
-            // timer.
-            timeoutUntilNextEnemies -= Time.deltaTime;
+            timeoutUntilNextEnemies -= gameManager.IngameDeltaTime;
             if (timeoutUntilNextEnemies < 0.0f)
             {
                 SpawnWave();

@@ -320,7 +320,7 @@ namespace Assets.Scripts.Game.Spaceship.Module
 
 			// Adds one frame of time per frame in which this component is hit. The time does not
 			// go down while it is not hit.
-			float accumulatedTime = Time.deltaTime;
+			float accumulatedTime = gameManager.IngameDeltaTime;
 
 			// Von ganz vorn erstmal Laser abkriegen, um besser zu reagieren zu können. Ganz zum Schluss kann er sofort zerstört werden.
 			if(accumulatedTimePerComponent.ContainsKey(component))
