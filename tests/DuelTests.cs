@@ -103,6 +103,14 @@ namespace Tests
                 host.Send();
                 host.Send();
                 Assert.Contains("text Player(Clone)/ControlCenter/PhaseDescription: Assign power tokens\nto your pawns.", host.Output);
+                // A token lifted for a second and put back gets a class again; each class is held once.
+                host.Tracker.RemoveMarker(1);
+                host.Send();
+                host.Seconds(1);
+                host.Put(1, 0, new Vector3(-4, -2.4f));
+                host.Send();
+                host.Send();
+                Assert.Equal(5, game.Players[0].Tokens.Select(t => t.PlayerClass.ClassType).Distinct().Count());
                 DPlayerToken left = game.Players[0].Tokens.OrderBy(t => t.transform.position.x).First();
                 Assert.Equal(1, left.Level);
 
@@ -119,10 +127,9 @@ namespace Tests
                 Assert.Equal(2, left.Level);
                 Assert.Contains(string.Format("StatusLine(Clone): {0}/{0}", left.MaxHealthValue), host.Output);
 
-                foreach (DPlayer player in game.Players)
-                {
-                    host.Press(Child(player.ControlCenter, "Done"));
-                }
+                host.Press(Child(game.Players[0].ControlCenter, "Done"));
+                Assert.Equal("Wait for the other\nplayer to finish.", Child(game.Players[0].ControlCenter, "PhaseDescription").GetComponent<TextMesh>().text);
+                host.Press(Child(game.Players[1].ControlCenter, "Done"));
                 Assert.Contains("text StartingPlayerChooser/Blue starts/Label: Blue\nstarts", host.Output);
                 host.Seconds(1.2f);
                 host.Press(Child(host.Find<DStartingPlayerChooser>().Single(), "Random"));
@@ -159,7 +166,9 @@ namespace Tests
                 DPlayerToken attacker = Token(game, 0, DPlayerClass.Type.Attacker);
                 DPlayerToken guard = Token(game, 1, DPlayerClass.Type.Guard);
                 host.Seconds(1.2f);
-                Assert.Equal("2", Child(red.ControlCenter, "IntelLine1").GetComponentsInChildren<TextMesh>(true).First(t => t.name == "Level").text);
+                // Red's intel line on the guard shows what the spy saw and what the shot did.
+                Assert.Contains("Intel/IntelLine1/Level: 2\n", host.Output);
+                Assert.Contains("Intel/IntelLine1/DamageTaken: 3-5\n", host.Output);
                 // Queued in order: the spy's sight check, then the shots, then the movement.
                 Assert.Contains("Spy says:\"#2 is a level 2 Guard\".\nMarksman shot at #2 for 3-5 damage", Log(red));
                 int afterShot = guard.HealthValue;
@@ -262,6 +271,7 @@ namespace Tests
                 Assert.Equal(DPlayerClass.Type.Ninja, guard.PlayerClass.ClassType);
                 Assert.Equal(guardLevel, ninja.Level);
                 Assert.Equal(ninjaLevel, guard.Level);
+                Assert.Contains("Ninja switched classes with Guard.", Log(red.OtherPlayer));
                 Assert.False(switcher.gameObject.activeInHierarchy);
                 red.OtherPlayer.ControlCenter.ShowNinjaSwitcher();
                 Assert.False(switcher.gameObject.activeInHierarchy);
@@ -325,6 +335,7 @@ namespace Tests
                 // Red knew the token as a ninja; now it is a guard, so what Red knows of it is corrupted.
                 ninja.IdentifiedBySelf();
                 Assert.Equal(Color.red, damageTaken(ninja).color);
+                Assert.Contains(string.Format("Ninja switch: {0} is no longer a Ninja.", ninja.GetPublicName(red)), Log(red));
                 // The other token's corruption waits until Red first identifies it.
                 Assert.Equal(Color.white, damageTaken(guard).color);
                 guard.IdentifiedBySelf();

@@ -273,7 +273,10 @@ namespace Assets.Scripts.Game.Duel.Player
 
 		void OnMarkerRemoved(MarkerObject markerObject)
 		{
-			tokens.Remove(markerObject.GetComponent<DPlayerToken>());
+			var token = markerObject.GetComponent<DPlayerToken>();
+			tokens.Remove(token);
+			// The class goes back to be drawn again when the token is put back.
+			unusedPlayerClassPrefabs.Add(playerClassPrefabs.First(prefab => prefab.ClassType == token.PlayerClass.ClassType));
 		}
 
 		public bool AllTokensPrepared

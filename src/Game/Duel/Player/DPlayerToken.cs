@@ -121,6 +121,7 @@ namespace Assets.Scripts.Game.Duel.Player {
 			// The intel line lives on the opponent's control center, because it records what the
 			// other player knows about this token.
 			enemyIntel = Player.OtherPlayer.ControlCenter.GetEnemyIntelLine(LocalMarkerIndex);
+			enemyIntel.gameObject.SetActive(true);
 
 			TokenColor = Player.TokenColors[LocalMarkerIndex];
 			foreach (var renderer in coloredRenderers)

@@ -143,8 +143,9 @@ namespace Assets.Scripts.Game.Duel.UI
                     preparationPhaseAllTokensPrepared = player.AllTokensPrepared;
                     phaseName.text = preparationPhase;
                     // Before all pawns are placed the text asks for placement; afterwards it asks
-                    // for power tokens.
-                    phaseDescription.text = player.AllTokensPrepared ? preparationPhasePowersDescription : preparationPhaseTokensDescription;
+                    // for power tokens, and once this player is done it asks to wait.
+                    phaseDescription.text = player.DoneWithCurrentPhase ? preparationPhaseWaitDescription
+                        : player.AllTokensPrepared ? preparationPhasePowersDescription : preparationPhaseTokensDescription;
                     buttonDoneText.text = preparationPhaseDone;
                     break;
                 case DGameManager.Phase.Placement:
@@ -193,8 +194,6 @@ namespace Assets.Scripts.Game.Duel.UI
             switch (gameManager.CurrentPhase)
             {
                 case DGameManager.Phase.Preparation:
-                    // Set before reporting done; the next LateUpdate rewrites this text.
-                    phaseDescription.text = preparationPhaseWaitDescription;
                     player.DoneWithPreparation();
                     break;
                 case DGameManager.Phase.Placement:
@@ -251,18 +250,22 @@ namespace Assets.Scripts.Game.Duel.UI
 
         public void LogFriendlyNinjaSwitch(DPlayerToken ninja, DPlayerToken target)
         {
+            AddLogEntry(string.Format("{0} switched classes with {1}.", ninja.GetPublicName(player), target.GetPublicName(player)));
         }
 
         public void LogEnemyNinjaSwitchBothPartiesRecognizedAndSwapped(DPlayerToken tokenA, DPlayerToken tokenB)
         {
+            AddLogEntry(string.Format("Ninja switch: {0} and {1} swapped classes; their intel was swapped.", tokenA.GetPublicName(player), tokenB.GetPublicName(player)));
         }
 
         public void LogEnemyNinjaSwitchRecognizedElsewhere(DPlayerToken newLocation, DPlayerToken oldLocation)
         {
+            AddLogEntry(string.Format("Ninja switch: {1}'s class is now at {0}; the intel moved with it.", newLocation.GetPublicName(player), oldLocation.GetPublicName(player)));
         }
 
         public void LogEnemyNinjaSwitchClassChanged(DPlayerToken token, DPlayerClass previousClass)
         {
+            AddLogEntry(string.Format("Ninja switch: {0} is no longer a {1}.", token.GetPublicName(player), previousClass.ClassName));
         }
 
         void AddLogEntry(string entry)
