@@ -37,6 +37,8 @@ namespace Host
 
             GameObject simulator = Create("TouchVirtualMarkerSimulator");
             Add<DTouchVirtualMarkerSimulator>(simulator, "activate", new GameObject[0]);
+            // In the corners that the control centers leave free.
+            Scenes.TouchSceneButtons(simulator.transform, new Vector3(6.6f, -4.3f, 0), new Vector3(-6.6f, 4.3f, 0), 2.4f);
             for (int id = 0; id < 15; id = id == 4 ? 10 : id + 1)
             {
                 // The halves of the table are the players' touch areas: the first player's left, the second's right.

@@ -42,8 +42,11 @@ namespace Host
                 "scoreAreaRadius", new BetweenFloat(0.6f, 1.2f),
                 "scoresStartPosition", new Vector2(0.02f, 0.02f));
 
-            Add<FTouchVirtualMarkerSimulator>(Create("TouchVirtualMarkerSimulator"), "touchPlayerZonePrefab", TouchPlayerZone(),
+            GameObject simulator = Create("TouchVirtualMarkerSimulator");
+            Add<FTouchVirtualMarkerSimulator>(simulator, "touchPlayerZonePrefab", TouchPlayerZone(),
                 "touchTokenInteractivePrefab", TouchTokenInteractive(), "touchTokenPhysicalPrefab", TouchTokenPhysical());
+            // In the bands that no score area reaches, between them and the start fields.
+            Scenes.TouchSceneButtons(simulator.transform, new Vector3(-5.9f, 4.4f, 0), new Vector3(5.9f, 4.4f, 0), 1.8f);
             foreach (int side in new[] { -1, 1 })
             {
                 GameObject edge = Create("Edge", null, new Vector3(0, side * 5.2f, 0));

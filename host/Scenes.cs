@@ -155,6 +155,16 @@ namespace Host
         }
 
         /// <summary>
+        /// The touch version's way to restart the game or go back to the menu, where the in-game menu
+        /// marker can't be read: buttons under the touch simulator, which stands down in the marker version.
+        /// </summary>
+        internal static void TouchSceneButtons(Transform simulator, Vector3 restart, Vector3 menu, float width)
+        {
+            Add<TouchButtonSceneChange>(Button<TimedTouchButton>("Restart", simulator, restart, width), "targetScene", string.Empty);
+            Add<TouchButtonSceneChange>(Button<TimedTouchButton>("Menu", simulator, menu, width), "targetScene", "Menu");
+        }
+
+        /// <summary>
         /// A timed touch button with its face and its label.
         /// </summary>
         internal static GameObject Button(string label, Transform parent, Vector3 position)

@@ -85,6 +85,8 @@ namespace Host
             GameObject simulator = Create("TouchVirtualMarkerSimulator");
             Add<STouchVirtualMarkerSimulator>(simulator, "spaceshipConnectionLineColor", new Gradient { keys = new[] { Color.green, Color.red } },
                 "rotatableSpaceshipParts", new[] { partEntities[0], partEntities[3] });
+            // In the left corners, away from the palettes and the start button.
+            Scenes.TouchSceneButtons(simulator.transform, new Vector3(-7.2f, -4.3f, 0), new Vector3(-7.2f, 4.3f, 0), 2.4f);
             Rigidbody2D[] ships = new Rigidbody2D[2];
             for (int i = 0; i < 8; i++)
             {

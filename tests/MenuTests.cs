@@ -107,5 +107,37 @@ namespace Tests
                 Assert.Equal("scene Menu", host.Output.Split('\n').Last(line => line.StartsWith("scene")));
             }
         }
+
+        [Fact]
+        public void TouchVersionButtonsRestartTheGameOrGoBackToTheMenu()
+        {
+            using (TestHost host = new TestHost(3414))
+            {
+                System.Func<string, Transform> button = name => host.Find<TouchButtonSceneChange>().Single(b => b.name == name).transform;
+                System.Func<int> loads = () => host.Output.Split('\n').Count(line => line == "scene Spaceship");
+                host.Load("Spaceship", false);
+                host.Step();
+                Assert.Empty(host.Find<TouchButtonSceneChange>());
+                Assert.DoesNotContain("Restart/Label", host.Output);
+
+                host.Load("Spaceship", true);
+                Assert.Contains("text TouchVirtualMarkerSimulator/Restart/Label: Restart", host.Output);
+                // A short press does nothing.
+                Vector2 restart = host.ToTuio(button("Restart").position);
+                host.Tracker.SetTouch(1, restart.x, restart.y);
+                host.Send();
+                host.Seconds(0.3f);
+                host.Tracker.ReleaseTouch(1);
+                host.Send();
+                host.Seconds(1);
+                Assert.Equal(2, loads());
+
+                host.Press(button("Restart"));
+                Assert.Equal(3, loads());
+                Assert.Equal(2, host.Find<TouchButtonSceneChange>().Length);
+                host.Press(button("Menu"));
+                Assert.Equal("scene Menu", host.Output.Split('\n').Last(line => line.StartsWith("scene")));
+            }
+        }
     }
 }

@@ -27,7 +27,7 @@ namespace UnityEngine
         private static HashSet<string> guiLastFrame = new HashSet<string>();
         private static HashSet<string> guiThisFrame = new HashSet<string>();
         private static int? pendingLevel;
-        private static bool building;
+        internal static bool building;
         private static float fixedTimeAccumulator;
 
         /// <summary>
@@ -370,7 +370,9 @@ namespace UnityEngine
         {
             foreach (TextMesh textMesh in gameObject.GetComponentsInChildren<TextMesh>(true))
             {
-                if (textMesh.gameObject.activeInHierarchy)
+                // A text destroyed before the frame is drawn, by an Awake say, never shows.
+                if (textMesh.gameObject.activeInHierarchy
+                    && !pendingDestroys.OfType<GameObject>().Any(o => o.transform.SelfAndDescendants().Contains(textMesh.transform)))
                 {
                     textMesh.Show();
                 }

@@ -123,7 +123,8 @@ namespace UnityEngine
             set
             {
                 content = value;
-                if (gameObject.activeInHierarchy)
+                // A scene's texts show once it is loaded, so that those its Awakes destroy never do.
+                if (gameObject.activeInHierarchy && !Engine.building)
                 {
                     Show();
                 }
