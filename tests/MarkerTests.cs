@@ -179,6 +179,13 @@ namespace Tests
                 host.Send();
                 Assert.False(ship.CurrentlyRecognized);
                 host.Tracker.RemoveMarker(5);
+                // A blocked id recovers nothing, however near.
+                MarkerManager.Instance.BlockMarkerId(33);
+                host.Tracker.SetMarker(8, 33, 0.55f, 0.5f, 0);
+                host.Send();
+                host.Send();
+                Assert.False(ship.CurrentlyRecognized);
+                host.Tracker.RemoveMarker(8);
                 host.Tracker.SetMarker(6, 34, 0.55f, 0.5f, 0);
                 host.Send(() => ship.CurrentlyRecognized);
                 Assert.True(ship.IsRecoveredFromDifferentId);

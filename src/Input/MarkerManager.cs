@@ -444,7 +444,8 @@ namespace Assets.Scripts.Input
         private void TryToRecoverLostPersistentMarkersFromOtherIds()
         {
             var candidates = new List<LostPersistentMarkerRecoveryCandidate>();
-            foreach (UnusedTuioObjectData unusedTuioObjectData in this.unusedTuioObjectsDataBySessionId.Values)
+            // Detections of a blocked ID stay unused and recover nothing.
+            foreach (UnusedTuioObjectData unusedTuioObjectData in this.unusedTuioObjectsDataBySessionId.Values.Where(data => data.UnusedReason != UnusedReason.BlockedByMarkerId))
             {
                 TuioObject tuioObject = unusedTuioObjectData.TuioObject;
                 Vector2 tuioObjectPosition = this.GetObjectWorldPosition(tuioObject);
