@@ -1,5 +1,6 @@
 using System.Linq;
 using Assets.Scripts.Game.Spaceship;
+using Assets.Scripts.Game.Spaceship.Module;
 using Assets.Scripts.Game.Spaceship.Player;
 using Assets.Scripts.Game.Spaceship.UI;
 using Assets.Scripts.General;
@@ -100,6 +101,7 @@ namespace Tests
 
                 host.Press(StartButton(host));
                 Assert.Equal(SGameManager.Phase.Playing, game.CurrentPhase);
+                Assert.True(game.AllPlayersPreparationsComplete);
                 Assert.Equal("Spaceship Part #1-1 (Shooter)", part.name);
                 Assert.Equal("Spaceship #1", host.Find<SSpaceship>().Single().name);
                 int started = host.Output.Length;
@@ -142,7 +144,7 @@ namespace Tests
                 {
                     host.Step();
                     Vector3 end = hit.position, along = end - muzzle.position;
-                    Assert.True(Vector3.Distance(end, muzzle.right * 100) < 0.01f || Mathf.Abs(muzzle.right.x * along.y - muzzle.right.y * along.x) < 0.01f);
+                    Assert.True(Vector3.Distance(end, muzzle.position + muzzle.right * 100) < 0.01f || Mathf.Abs(muzzle.right.x * along.y - muzzle.right.y * along.x) < 0.01f);
                 }
                 host.Seconds(300, () => game.CurrentPhase == SGameManager.Phase.Ended);
                 Assert.Contains("sound hitPlayer0", host.Output);
@@ -204,16 +206,23 @@ namespace Tests
             {
                 SGameManager game = Play(host, "Laser");
                 Transform[] laser = host.Find<SSpaceshipPart>().Single().GetComponentsInChildren<Transform>(true);
-                Transform line = laser.Single(t => t.name == "LaserLine"), hit = laser.Single(t => t.name == "Target");
+                Transform line = laser.Single(t => t.name == "LaserLine"), hit = laser.Single(t => t.name == "Target"), muzzle = laser.Single(t => t.name == "Muzzle");
                 host.Seconds(60, () => line.gameObject.activeInHierarchy);
                 host.Put(9, 21, new Vector3(-5, 3));
                 host.Send(() => game.GamePaused);
                 host.Step();
                 Assert.Equal(0, game.IngameDeltaTime);
                 Assert.Contains("gui: Marker #21 currently\nnot accepted here", host.Output);
+                // Turned where nothing lies, the lit laser ends 100 units out from its muzzle.
+                Vector2 part = host.ToTuio(PartPosition(0));
+                Vector3 open = Enumerable.Range(0, 24).Select(i => Quaternion.Euler(0, 0, 15 * i) * Vector3.right)
+                    .OrderByDescending(d => host.Find<SEnemy>().Cast<Component>().Concat(host.Find<SProjectile>()).Select(c => c.transform.position - PartPosition(0))
+                        .Select(v => d.x * v.x + d.y * v.y < 0 ? 99 : Mathf.Abs(d.x * v.y - d.y * v.x)).DefaultIfEmpty(99).Min()).First();
+                host.Tracker.SetMarker(2, 30, part.x, part.y, -Mathf.Atan2(open.y, open.x) * Mathf.Rad2Deg);
+                host.Send();
+                Assert.Equal(0, Vector3.Distance(hit.position, muzzle.position + muzzle.right * 100), 1);
                 // During the pause the lit laser is turned onto an enemy.
                 Vector3 aim = host.Find<SEnemy>().First().transform.position - PartPosition(0);
-                Vector2 part = host.ToTuio(PartPosition(0));
                 host.Tracker.SetMarker(2, 30, part.x, part.y, -Mathf.Atan2(aim.y, aim.x) * Mathf.Rad2Deg);
                 host.Send();
                 Assert.Contains(host.Find<SEnemy>(), e => Vector3.Distance(e.transform.position, hit.position) < 0.6f);

@@ -100,8 +100,8 @@ namespace Assets.Scripts.Game.Spaceship
 				representation.localScale = this.representation.localScale + new Vector3(extraScalePerRepresentation * (i + 1), extraScalePerRepresentation * (i + 1), 0);
 
 				// Spreads layers over the gradient from 0 to 1; with maxShield 3 the layers sample
-				// 0, 0.5 and 1. With maxShield 1 this divides by zero.
-				float gradient = (float) i / (maxShield - 1);
+				// 0, 0.5 and 1; a single layer samples 0.
+				float gradient = Mathf.InverseLerp(0, maxShield - 1, i);
 				Color color = constants.RepresentationShieldColorGradient.Evaluate(gradient);
 
 				foreach (var rend in representation.GetComponentsInChildren<Renderer>())

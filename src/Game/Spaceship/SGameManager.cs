@@ -89,7 +89,7 @@ namespace Assets.Scripts.Game.Spaceship
 		}
 
 		/// <summary>
-		/// Unity does not call OnDestroyed; only OnDestroy runs automatically.
+		/// Called from OnDestroy, which Unity runs; it does not call OnDestroyed itself.
 		/// </summary>
 		private void OnDestroyed()
 		{
@@ -100,6 +100,7 @@ namespace Assets.Scripts.Game.Spaceship
 		{
 			PlayingFieldZone.EventMarkerAdded -= OnPlayingFieldZoneMarkerAdded;
 			PlayingFieldZone.EventMarkerRemoved -= OnPlayingFieldZoneMarkerRemoved;
+			OnDestroyed();
 		}
 
 		private void Start()

@@ -410,7 +410,8 @@ namespace Assets.Scripts.Game.Spaceship
 
         public void SortWavesList()
         {
-            Array.Sort(waves, SortWavesComparer);
+            // Sorted into a new array, so the comparer reads positions from the unchanged one.
+            waves = waves.OrderBy(wave => wave, Comparer<Wave>.Create(SortWavesComparer)).ToArray();
         }
 
         /// <summary>

@@ -184,9 +184,7 @@ namespace Assets.Scripts.Game.Spaceship.Module
 				// Laser entlädt sich wieder.
 				while(!countdown.Update(gameManager.IngameDeltaTime))
 				{
-					// Eases using TimeLeft and not a percent. Its scale depends on lightDownTime,
-					// and it reuses lightUpEase.
-					LaserActivePercent = Ease.ChangeFloat(lightUpEase, countdown.TimeLeft, 0.0f, 1.0f, 1.0f);
+					LaserActivePercent = Ease.ChangeFloat(lightDownEase, countdown.Percent, 1.0f, -1.0f, 1.0f);
 					yield return null;
 				}
 
@@ -273,9 +271,8 @@ namespace Assets.Scripts.Game.Spaceship.Module
 				}
 				else
 				{
-					// Without a hit, the end point is a direction times 100 from the world origin
-					// and not from the muzzle.
-					hitPoint = muzzle.right * 100.0f;
+					// Without a hit, the end point lies 100 units out from the muzzle.
+					hitPoint = muzzle.position + muzzle.right * 100.0f;
 				}
 
 				laserLine.SetPosition(1, (Vector3)hitPoint + lineOffset);

@@ -68,6 +68,7 @@ namespace Assets.Scripts.Game.Spaceship.Player
         {
             // Persistent markers survive brief tracking loss during play.
             markerObject.Persistent = true;
+            PreparationsComplete = true;
         }
 
         public void AddPart(SSpaceshipPart part)

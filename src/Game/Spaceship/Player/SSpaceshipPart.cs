@@ -51,7 +51,8 @@ namespace Assets.Scripts.Game.Spaceship.Player
             Spaceship = unassignedSpaceshipPart.FirstConnectedSpaceship;
             MarkerObject.Persistent = true;
             // The connection helper is only needed before the game starts; Ready must not be read
-            // after this.
+            // after this, so the helper is switched off before its LateUpdate this frame.
+            unassignedSpaceshipPart.enabled = false;
             Destroy(unassignedSpaceshipPart.gameObject);
             unassignedSpaceshipPart = null;
 
