@@ -289,6 +289,10 @@ namespace Tests
                 Assert.Equal(5, game.Players[1].Tokens.Count());
                 Assert.Equal(0, Camera.main.cullingMask);
                 Assert.False(game.HideTokenInfoWhenMoving);
+                // Each player's view shows the enemy number of the other player's tokens.
+                DPlayerToken red = game.Players[0].Tokens.First();
+                Assert.Equal(game.Players[1].PlayerLayer, Child(red, "TouchNumberEnemy").gameObject.layer);
+                Assert.Equal(game.Players[0].PlayerLayer, Child(red, "TouchNumberFriendly").gameObject.layer);
                 foreach (DPlayer player in game.Players)
                 {
                     host.Press(Child(player.ControlCenter, "Done"));

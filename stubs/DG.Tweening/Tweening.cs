@@ -1,5 +1,5 @@
 // Small working replacement for the DOTween library: tweens of position, scale and material colour or alpha, with ease,
-// delay and completion callback, started at once and run each frame by the engine.
+// delay and completion callback, started at once and run each frame by the engine, and killed by their target.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -50,6 +50,11 @@ namespace DG.Tweening
         internal Tween SetEaseType(Ease value) { ease = value; return this; }
         internal Tween SetDelayTime(float value) { delay = value; return this; }
         internal Tween SetOnComplete(TweenCallback value) { onComplete = value; return this; }
+
+        internal static int Kill(Object target)
+        {
+            return running.RemoveAll(tween => tween.target == target);
+        }
 
         private static void UpdateAll()
         {
@@ -155,6 +160,11 @@ namespace DG.Tweening
                 Color from = target.color;
                 return t => target.color = Color.Lerp(from, endValue, t);
             });
+        }
+
+        public static int DOKill(this Material target)
+        {
+            return Tween.Kill(target);
         }
 
         public static Tween DOFade(this Material target, float endValue, float duration)

@@ -85,7 +85,7 @@ namespace Assets.Scripts.Game.Duel.Player {
 		/// </summary>
 		public int DamageTaken { get { return MaxHealthValue - HealthValue; } }
 
-		public bool HasCounterAttack { get { return CounterAttackValue.From > 0; } }
+		public bool HasCounterAttack { get { return CounterAttackValue.To > 0; } }
 
 		#endregion
 

@@ -112,6 +112,9 @@ namespace Assets.Scripts.Game.Duel.UI {
         }
 
         private void Start() {
+            // The whole hierarchy gets this player's layer first, so the individual assignments
+            // below are kept.
+            UnityHelper.AssignLayerToHierarchy(gameObject, token.Player.PlayerLayer);
             // Friendly touch-mode parts go on this player's layer and enemy parts on the other
             // player's layer, so each player's view renders only its own set.
             touchModeClassSymbol.gameObject.layer = token.Player.PlayerLayer;
@@ -122,9 +125,6 @@ namespace Assets.Scripts.Game.Duel.UI {
             }
             touchModeTargetLineEnemy.gameObject.layer = token.Player.OtherPlayer.PlayerLayer;
             touchModeTargetLineFriendly.gameObject.layer = token.Player.PlayerLayer;
-            // This runs after the individual assignments above and sets the whole hierarchy to
-            // this player's layer.
-            UnityHelper.AssignLayerToHierarchy(gameObject, token.Player.PlayerLayer);
         }
 
         private void OnDestroy() {
@@ -242,6 +242,8 @@ namespace Assets.Scripts.Game.Duel.UI {
             }
 
             eventFlash.text = text;
+            // An earlier flash's fade would otherwise keep driving the alpha of this one.
+            eventFlash.renderer.material.DOKill();
             eventFlash.renderer.material.color = color;
             // The flash stays at full colour for eventFlashVanishDelay, then fades to alpha 0 over
             // eventFlashVanishTime.

@@ -48,10 +48,9 @@ namespace Assets.Scripts.Game.Duel.Player.PlayAction
             {
                 new DPlayActionPlayerInitiateMeleeAttack(attacker, target, false)
             });
-            gameManager.NextAction();
-            // Set after NextAction, so End has already run while this is still false and clears
-            // every token's circles.
+            // Set before NextAction, so End keeps the circles for the attack.
             targetChosen = true;
+            gameManager.NextAction();
         }
 
         public override void Update()
