@@ -14,7 +14,7 @@ namespace Assets.Scripts.Gui
 
         private float Alpha
         {
-            get { return renderer.material.color.a; }
+            get { return textMesh.color.a; }
 
             set
             {

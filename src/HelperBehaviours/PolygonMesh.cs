@@ -10,7 +10,7 @@ namespace Assets.Scripts.HelperBehaviours {
   public class PolygonMesh : MonoBehaviour {
 
     /// <summary>
-    /// Local-space normal, converted to world space only when the mesh is rebuilt.
+    /// Local-space normal, stored as it is in the mesh, whose normals are local too.
     /// </summary>
     [SerializeField] private Vector3 normal = Vector3.back;
 
@@ -39,6 +39,10 @@ namespace Assets.Scripts.HelperBehaviours {
     }
     
     public void UpdateMesh() {
+      // A hidden mesh is not unloaded with the scene, so the previous one is destroyed here.
+      if (mesh != null) {
+        DestroyImmediate(mesh);
+      }
       mesh = new Mesh();
       mesh.name = "Generated Triangle Mesh";
       // A new mesh is made on every call. HideAndDontSave keeps it out of the saved scene.
@@ -53,7 +57,7 @@ namespace Assets.Scripts.HelperBehaviours {
 
       for (int i = 0; i < vertices.Length; ++i) {
         colors[i] = Color.white;
-        normals[i] = transform.TransformDirection(normal);
+        normals[i] = normal;
       }
 
       Vector3 sumPoints = new Vector3();

@@ -155,7 +155,7 @@ namespace Assets.Scripts.Game.FingerFlicking
             failStateReporter.EventFailStateChanged += OnReportedMarkerManagerFailStateChanged;
         }
 
-        private void OnDestroyed()
+        private void OnDestroy()
         {
             failStateReporter.EventFailStateChanged -= OnReportedMarkerManagerFailStateChanged;
         }
