@@ -214,34 +214,11 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>
-        /// Objects that are to be destroyed at the end of the frame get no more messages in it.
-        /// </summary>
-        private static bool PendingDestroy(Component component)
-        {
-            if (pendingDestroys.Count == 0)
-            {
-                return false;
-            }
-            if (pendingDestroys.Contains(component))
-            {
-                return true;
-            }
-            for (Transform t = component.transform; t != null; t = t.parent)
-            {
-                if (pendingDestroys.Contains(t.gameObject))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         private static void SendToAll(string message)
         {
             foreach (MonoBehaviour behaviour in Behaviours().ToList())
             {
-                if (behaviour.started && behaviour.IsActiveAndEnabled && !PendingDestroy(behaviour))
+                if (behaviour.started && behaviour.IsActiveAndEnabled)
                 {
                     Send(behaviour, message);
                 }
