@@ -88,7 +88,7 @@ namespace Assets.Scripts.General
             ++GamePausedLevel;
             // The overlay counter moves in step with the pause level, so every PauseGame needs
             // exactly one matching ResumeGame.
-            ++SingletonMonoBehaviour<Overlay>.Instance.Activations;
+            ++Overlay.Instance.Activations;
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace Assets.Scripts.General
         protected virtual void ResumeGame()
         {
             --GamePausedLevel;
-            --SingletonMonoBehaviour<Overlay>.Instance.Activations;
+            --Overlay.Instance.Activations;
         }
 
         #endregion

@@ -39,7 +39,7 @@ namespace Assets.Scripts.General
         private void OnExecute(TimedTouchButton timedTouchButton)
         {
             // Stored before the load so the next scene reads the chosen mode.
-            PersistentSingletonMonoBehaviour<GeneralGameSettings>.Instance.TouchScreenVersion = touchVersion;
+            GeneralGameSettings.Instance.TouchScreenVersion = touchVersion;
             Application.LoadLevel(sceneName);
         }
 

@@ -20,7 +20,7 @@ namespace Assets.Scripts.General
 
         private void Awake()
         {
-            constants = SingletonMonoBehaviour<GeneralConstants>.Instance;
+            constants = GeneralConstants.Instance;
             markerObject = GetComponent<MarkerObject>();
             // Hidden from the start so nothing appears before the first Update check.
             SetVisibility(false);

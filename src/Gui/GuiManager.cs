@@ -50,7 +50,7 @@ namespace Assets.Scripts.Gui
 
         protected virtual void Awake()
         {
-            visualSettings = SingletonMonoBehaviour<VisualSettings>.Instance;
+            visualSettings = VisualSettings.Instance;
             mainCamera = Camera.main;
         }
 

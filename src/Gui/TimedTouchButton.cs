@@ -35,7 +35,7 @@ namespace Assets.Scripts.Gui
             pressGesture = GetComponent<PressGesture>();
             releaseGesture = GetComponent<ReleaseGesture>();
 
-            float pressTime = SingletonMonoBehaviour<GeneralConstants>.Instance.TimedTouchButtonPressTimeDefault;
+            float pressTime = GeneralConstants.Instance.TimedTouchButtonPressTimeDefault;
             // Any negative override, such as the default -1, keeps the shared default press time.
             if (pressTimeOverride >= 0f)
                 pressTime = pressTimeOverride;

@@ -214,7 +214,7 @@ namespace Assets.Scripts.Game.Duel
 			{
 				turnIndicator.AnimateGameOver(Color.white, "Draw!");
 			}
-			SingletonMonoBehaviour<DSfxManager>.Instance.PlayGameOver();
+			DSfxManager.Instance.PlayGameOver();
 		}
 
 		#endregion

@@ -43,7 +43,7 @@ namespace Assets.Scripts.Game.FingerFlicking
             Size = size;
             coloredRenderer.transform.localScale = new Vector3(size.x, size.y, 1);
 
-            gameManager = SingletonMonoBehaviour<FGameManager>.Instance;
+            gameManager = FGameManager.Instance;
             var deltaX = gameManager.PlayerTokenRadius;
 
             // The acceptance rect is narrowed by one token radius on one side only: player 1 loses

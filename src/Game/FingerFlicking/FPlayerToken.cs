@@ -98,7 +98,7 @@ namespace Assets.Scripts.Game.FingerFlicking
 
         private void OnMarkerRecognized(MarkerObject markerObject)
         {
-            var gameManager = SingletonMonoBehaviour<FGameManager>.Instance;
+            var gameManager = FGameManager.Instance;
             // Player is only known once the marker is recognised; colours are set from it, so
             // Player must be non-null afterwards.
             Player = gameManager.GetPlayerFromMarkerId(markerObject.CurrentMarkerId);

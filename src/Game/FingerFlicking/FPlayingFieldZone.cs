@@ -17,7 +17,7 @@ namespace Assets.Scripts.Game.FingerFlicking
         {
             base.Awake();
 
-            gameManager = Assets.Scripts.HelperBehaviours.SingletonMonoBehaviour<FGameManager>.Instance;
+            gameManager = FGameManager.Instance;
         }
 
         public override bool CheckMarkerAcceptance(MarkerObject prefab, TuioObject tuioObject, Vector2 worldPosition)

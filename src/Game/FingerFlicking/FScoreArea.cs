@@ -30,7 +30,7 @@ namespace Assets.Scripts.Game.FingerFlicking
 
         private void Awake()
         {
-            gameManager = SingletonMonoBehaviour<FGameManager>.Instance;
+            gameManager = FGameManager.Instance;
 
             defaultColor = coloredRenderers[0].material.color;
 

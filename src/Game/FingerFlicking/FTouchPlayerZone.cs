@@ -41,7 +41,7 @@ namespace Assets.Scripts.Game.FingerFlicking
         private void Awake()
         {
             mainCamera = Camera.main;
-            gameManager = SingletonMonoBehaviour<FGameManager>.Instance;
+            gameManager = FGameManager.Instance;
             tapGesture = GetComponent<TapGesture>();
             tapGesture.Tapped += TapGestureOnTapped;
             zoneFeelerTriggerContainer.EventTriggerExit += OnZoneFeelerTriggerExit;

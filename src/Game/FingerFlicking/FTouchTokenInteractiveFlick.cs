@@ -44,10 +44,10 @@ namespace Assets.Scripts.Game.FingerFlicking
 
         private void Awake()
         {
-            gameManager = SingletonMonoBehaviour<FGameManager>.Instance;
+            gameManager = FGameManager.Instance;
             mainCamera = Camera.main;
-            screenManager = SingletonMonoBehaviour<ScreenManager>.Instance;
-            sfxManager = SingletonMonoBehaviour<FSfxManager>.Instance;
+            screenManager = ScreenManager.Instance;
+            sfxManager = FSfxManager.Instance;
             movementDeactivationCountdown = new Countdown(movementDeactivationDelay);
             // Starts expired so the first Update does not re-enable flicking by itself.
             movementDeactivationCountdown.TimeLeft = 0;

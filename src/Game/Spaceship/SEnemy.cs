@@ -36,7 +36,7 @@ namespace Assets.Scripts.Game.Spaceship
         private void OnEntityDestroyed(SEntity sEntity)
         {
             // Score is looked up at destruction time rather than cached.
-            SingletonMonoBehaviour<SGameManager>.Instance.Score += score;
+            SGameManager.Instance.Score += score;
         }
     }
 }

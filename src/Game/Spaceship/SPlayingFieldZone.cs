@@ -15,7 +15,7 @@ namespace Assets.Scripts.Game.Spaceship
 		{
 			base.Awake();
 
-			gameManager = SingletonMonoBehaviour<SGameManager>.Instance;
+			gameManager = SGameManager.Instance;
 		}
 
 		#endregion

@@ -17,7 +17,7 @@ namespace Assets.Scripts.Game.Duel.Other
 
 		void Awake()
 		{
-			gameManager = SingletonMonoBehaviour<DGameManager>.Instance;
+			gameManager = DGameManager.Instance;
 			// Subscribes in Awake so the object reacts even while disabled; OnDestroy unsubscribes
 			// to keep the manager from calling a destroyed object.
 			gameManager.EventPhaseChanged += OnPhaseChanged;

@@ -30,7 +30,7 @@ namespace Assets.Scripts.Game.Duel.Other
 
 		void Awake()
 		{
-			gameManager = SingletonMonoBehaviour<DGameManager>.Instance;
+			gameManager = DGameManager.Instance;
 			// Hides the renderer at startup, since the zone begins with no tokens inside.
 			RefreshRenderer();
 		}

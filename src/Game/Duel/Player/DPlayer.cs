@@ -156,8 +156,8 @@ namespace Assets.Scripts.Game.Duel.Player
 
 		void Awake()
 		{
-			screenManager = SingletonMonoBehaviour<ScreenManager>.Instance;
-			gameManager = SingletonMonoBehaviour<DGameManager>.Instance;
+			screenManager = ScreenManager.Instance;
+			gameManager = DGameManager.Instance;
 			tokens = new List<DPlayerToken>();
 			TokenMovement = GetComponent<DTokenMovement>();
 			TokenMovement.enabled = false;

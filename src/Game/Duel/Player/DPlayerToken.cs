@@ -92,7 +92,7 @@ namespace Assets.Scripts.Game.Duel.Player {
 		#region Initialization
 
 		private void Awake() {
-			gameManager = SingletonMonoBehaviour<DGameManager>.Instance;
+			gameManager = DGameManager.Instance;
 
 			InfoDisplay = GetComponentInChildren<DPlayerTokenInfoDisplay>();
 			MarkerObject = GetComponent<MarkerObject>();

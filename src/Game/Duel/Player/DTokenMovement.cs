@@ -75,7 +75,7 @@ namespace Assets.Scripts.Game.Duel.Player {
 		#region Initialization
 
 		private void Awake() {
-			gameManager = SingletonMonoBehaviour<DGameManager>.Instance;
+			gameManager = DGameManager.Instance;
 
 			player = GetComponent<DPlayer>();
 

@@ -64,7 +64,7 @@ namespace Assets.Scripts.Game.Duel.Player
         /// </summary>
         private void Awake()
         {
-            gameManager = SingletonMonoBehaviour<DGameManager>.Instance;
+            gameManager = DGameManager.Instance;
             playerToken = GetComponent<DPlayerToken>();
 
             foreach (LineRenderer targetLine in targetLines)

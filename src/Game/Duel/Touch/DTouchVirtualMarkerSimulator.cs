@@ -20,7 +20,7 @@ namespace Assets.Scripts.Game.Duel.Touch
         protected override void AwakeInitializeIfNotDestroyed()
         {
             base.AwakeInitializeIfNotDestroyed();
-            gameManager = SingletonMonoBehaviour<DGameManager>.Instance;
+            gameManager = DGameManager.Instance;
 
             // Token info stays visible while a token moves, since a finger now drags it instead of
             // a marker hiding it.

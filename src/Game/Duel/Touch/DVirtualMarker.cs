@@ -24,7 +24,7 @@ namespace Assets.Scripts.Game.Duel.Touch
 
         private void Awake()
         {
-            markerManager = SingletonMonoBehaviour<MarkerManager>.Instance;
+            markerManager = MarkerManager.Instance;
             touchVirtualMarkerSimulator = FindObjectOfType<DTouchVirtualMarkerSimulator>();
             virtualMarker = GetComponent<VirtualMarker>();
             panGesture = GetComponentInChildren<PanGesture>();

@@ -17,7 +17,7 @@ namespace Assets.Scripts.Game.Duel.UI
 
         private void Awake()
         {
-            gameManager = SingletonMonoBehaviour<DGameManager>.Instance;
+            gameManager = DGameManager.Instance;
         }
 
         private void OnEnable()

@@ -24,7 +24,7 @@ namespace Assets.Scripts.Game.Duel.UI
 
         private void Awake()
         {
-            gameManager = SingletonMonoBehaviour<DGameManager>.Instance;
+            gameManager = DGameManager.Instance;
             player = GetComponentInParent<DPlayer>();
 
             SpriteRenderer spriteRenderer = GetComponent<SpriteRenderer>();

@@ -98,7 +98,7 @@ namespace Assets.Scripts.Game.Duel.UI
 
         void Awake()
         {
-            gameManager = SingletonMonoBehaviour<DGameManager>.Instance;
+            gameManager = DGameManager.Instance;
             buttonDoneText = buttonDone.GetComponentInChildren<TextMesh>();
             logLines = new List<string>();
             logText.text = string.Empty;

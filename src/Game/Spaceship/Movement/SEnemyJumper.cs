@@ -49,8 +49,8 @@ namespace Assets.Scripts.Game.Spaceship.Movement
 
         private void Awake()
         {
-            gameManager = SingletonMonoBehaviour<SGameManager>.Instance;
-            screenManager = SingletonMonoBehaviour<ScreenManager>.Instance;
+            gameManager = SGameManager.Instance;
+            screenManager = ScreenManager.Instance;
             turnTowardsPlayer = GetComponent<STurnTowardsPlayer>();
             // The first wait is longer than later ones by a random extra; later waits use turnTime
             // alone via the Jumping setter.

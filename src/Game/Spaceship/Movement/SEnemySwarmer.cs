@@ -35,8 +35,8 @@ namespace Assets.Scripts.Game.Spaceship.Movement
 
         private void Awake()
         {
-            gameManager = SingletonMonoBehaviour<SGameManager>.Instance;
-            screenManager = SingletonMonoBehaviour<ScreenManager>.Instance;
+            gameManager = SGameManager.Instance;
+            screenManager = ScreenManager.Instance;
             enemy = GetComponent<SEnemy>();
             // Random sideways direction, fixed for the enemy's lifetime.
             directionSign = UnityHelper.RandomSign;

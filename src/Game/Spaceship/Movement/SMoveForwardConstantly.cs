@@ -15,7 +15,7 @@ namespace Assets.Scripts.Game.Spaceship.Movement
 
         private void Awake()
         {
-            gameManager = SingletonMonoBehaviour<SGameManager>.Instance;
+            gameManager = SGameManager.Instance;
         }
 
         private void Update()

@@ -21,7 +21,7 @@ namespace Assets.Scripts.Game.Spaceship.Movement
 
         private void Awake()
         {
-            gameManager = SingletonMonoBehaviour<SGameManager>.Instance;
+            gameManager = SGameManager.Instance;
             chosenRotationSpeed = rotationSpeed.Random;
             if (canMirror)
             {

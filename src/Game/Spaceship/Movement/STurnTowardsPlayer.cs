@@ -27,7 +27,7 @@ namespace Assets.Scripts.Game.Spaceship.Movement
 
         private void Awake()
         {
-            gameManager = SingletonMonoBehaviour<SGameManager>.Instance;
+            gameManager = SGameManager.Instance;
             refreshCountdown = new Countdown(refreshInterval);
             AcquireTarget();
             // Faces the target immediately on creation instead of turning in over time.

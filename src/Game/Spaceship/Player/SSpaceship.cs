@@ -28,7 +28,7 @@ namespace Assets.Scripts.Game.Spaceship.Player
 
         private void Awake()
         {
-            gameManager = SingletonMonoBehaviour<SGameManager>.Instance;
+            gameManager = SGameManager.Instance;
             markerObject = GetComponent<MarkerObject>();
             entity = GetComponentInChildren<SEntity>();
             parts = new List<SSpaceshipPart>();

@@ -23,7 +23,7 @@ namespace Assets.Scripts.Game.Spaceship.Player
 
         private void Awake()
         {
-            gameSettings = PersistentSingletonMonoBehaviour<SGameSettings>.Instance;
+            gameSettings = SGameSettings.Instance;
             MarkerObject = GetComponent<MarkerObject>();
             unassignedSpaceshipPart = GetComponentInChildren<SUnassignedSpaceshipPart>();
         }

@@ -34,7 +34,7 @@ namespace Assets.Scripts.Game.Spaceship.Player
 
         private void Awake()
         {
-            constants = SingletonMonoBehaviour<SConstants>.Instance;
+            constants = SConstants.Instance;
             spaceshipPart = GetComponentInParent<SSpaceshipPart>();
             connectedSpaceships = new List<SSpaceship>();
             lineRenderers = new List<LineRenderer>();

@@ -52,7 +52,7 @@ namespace Assets.Scripts.Game.Spaceship.VirtualTouchMarker
 
         private void Awake()
         {
-            gameManager = SingletonMonoBehaviour<SGameManager>.Instance;
+            gameManager = SGameManager.Instance;
             mainCamera = Camera.main;
             touchVirtualMarkerSimulator = FindObjectOfType<STouchVirtualMarkerSimulator>();
             virtualMarkerPhysical = GetComponent<VirtualMarkerPhysical>();

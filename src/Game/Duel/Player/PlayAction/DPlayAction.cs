@@ -12,7 +12,7 @@ namespace Assets.Scripts.Game.Duel.Player.PlayAction
 
         protected DPlayAction()
         {
-            gameManager = SingletonMonoBehaviour<DGameManager>.Instance;
+            gameManager = DGameManager.Instance;
         }
 
         public abstract void Start();

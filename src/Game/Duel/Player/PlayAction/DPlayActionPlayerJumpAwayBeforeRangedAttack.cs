@@ -21,7 +21,7 @@ namespace Assets.Scripts.Game.Duel.Player.PlayAction
         public override void Start()
         {
             base.Start();
-            SingletonMonoBehaviour<DSfxManager>.Instance.PlayNinjaJumpAwayPrompt();
+            DSfxManager.Instance.PlayNinjaJumpAwayPrompt();
             player.TokenMovement.StartJumpAwayMovement(target);
             target.IdentifiedBySelf();
         }

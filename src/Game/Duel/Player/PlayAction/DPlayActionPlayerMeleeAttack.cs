@@ -26,11 +26,11 @@ namespace Assets.Scripts.Game.Duel.Player.PlayAction
 
             if (isCounterattack)
             {
-                SingletonMonoBehaviour<DSfxManager>.Instance.PlayCounterAttack();
+                DSfxManager.Instance.PlayCounterAttack();
             }
             else
             {
-                SingletonMonoBehaviour<DSfxManager>.Instance.PlayMeleeAttack();
+                DSfxManager.Instance.PlayMeleeAttack();
             }
 
             attacker.ShowAttackCircleTarget = false;

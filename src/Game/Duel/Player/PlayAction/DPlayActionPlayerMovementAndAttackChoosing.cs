@@ -19,7 +19,7 @@ namespace Assets.Scripts.Game.Duel.Player.PlayAction
         public override void Start()
         {
             base.Start();
-            SingletonMonoBehaviour<DSfxManager>.Instance.PlayPlayerMovementPrompt();
+            DSfxManager.Instance.PlayPlayerMovementPrompt();
             foreach (var token in player.Tokens)
             {
                 token.ShowAttackCircleTarget = true;

@@ -22,7 +22,7 @@ namespace Assets.Scripts.Game.Duel.Player.PlayAction
         public override void Start()
         {
             base.Start();
-            SingletonMonoBehaviour<DSfxManager>.Instance.PlayRangedAttack();
+            DSfxManager.Instance.PlayRangedAttack();
 
             // Should the target counterattack?
             var inRange = UnityEngine.Vector2.Distance(attacker.transform.position, target.transform.position) <= (target.MeleeAttackControl.MeleeAttackRange + attacker.Radius);

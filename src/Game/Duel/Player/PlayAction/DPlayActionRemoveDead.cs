@@ -35,7 +35,7 @@ namespace Assets.Scripts.Game.Duel.Player.PlayAction
 
             if (gameManager.RemoveDeadTokens())
             {
-                SingletonMonoBehaviour<DSfxManager>.Instance.PlayTokenDies();
+                DSfxManager.Instance.PlayTokenDies();
             }
 
             foreach (var player in gameManager.Players)
