@@ -49,7 +49,7 @@ namespace Assets.Scripts.Input {
 
       Camera mainCamera = Camera.main;
       // The offset is applied in world xy, and the Vector2 cast sets z to 0.
-      Vector3 position = mainCamera.WorldToScreenPoint((Vector3)((Vector2)transform.position + offset));
+      Vector3 position = mainCamera.WorldToScreenPoint((Vector2)transform.position + offset);
       // Screen coordinates start at the bottom, but GUI coordinates start at the top.
       position.y = Screen.height - position.y;
 

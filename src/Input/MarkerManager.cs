@@ -390,8 +390,7 @@ namespace Assets.Scripts.Input
                 return;
             }
             // Time is local and short, only for reading the log.
-            string str = string.Format("[Recovery] {0}: {1}", DateTime.Now.ToShortTimeString(), string.Format(format, args));
-            Debug.Log(str);
+            Debug.Log(string.Format("[Recovery] {0}: {1}", DateTime.Now.ToShortTimeString(), string.Format(format, args)));
         }
 
         private void CreateMarker(TuioObject tuioObject, MarkerStartingZone startingZone)
@@ -676,7 +675,7 @@ namespace Assets.Scripts.Input
         {
             // Returns radians with the sign flipped back into TUIO's direction. Example:
             // eulerAngles.z of 90 gives about -1.571.
-            return -quaternion.eulerAngles.z * Mathf.PI / 180f;
+            return -quaternion.eulerAngles.z * Mathf.Deg2Rad;
         }
 
         /// <summary>

@@ -268,7 +268,7 @@ namespace Assets.Scripts.Input
             {
                 return;
             }
-            Vector3 position = Camera.main.WorldToScreenPoint((Vector3)((Vector2)transform.position + markerManager.DebugInformationOffset));
+            Vector3 position = Camera.main.WorldToScreenPoint((Vector2)transform.position + markerManager.DebugInformationOffset);
             // Screen coordinates start at the bottom, but GUI coordinates start at the top.
             position.y = Screen.height - position.y;
             UnityHelper.SetFont(VisualSettings.Instance.FontDefault, markerManager.DebugTextFontSize);

@@ -417,7 +417,7 @@ namespace Assets.Scripts.Game.FingerFlicking
             }
 
             visualSettings.FontDefault.SetFont(scoreTextSize);
-            var textPosition = new Vector2(scoresStartPosition.x, scoresStartPosition.y)*guiManager.ScreenHeight;
+            var textPosition = scoresStartPosition*guiManager.ScreenHeight;
             foreach (var pl in Players)
             {
                 string penalities = string.Empty;

@@ -69,7 +69,7 @@ namespace Assets.Scripts.Game.FingerFlicking
             if (gameManager.CurrentPhase != FGameManager.Phase.Playing)
                 return;
 
-            var winningPlayers = gameManager.Players.HighestElements(p => (float)GetCountingScoreTokensCount(p)).ToList();
+            var winningPlayers = gameManager.Players.HighestElements(p => GetCountingScoreTokensCount(p)).ToList();
             // A tie, including zero against zero, leaves the area without a winner.
             CurrentWinningPlayer = winningPlayers.Count() == 1 ? winningPlayers[0] : null;
         }

@@ -100,7 +100,7 @@ namespace Assets.Scripts.Game.FingerFlicking
 
             // Before playing, no further tokens may be added once the player has finished
             // preparing.
-            if ((int)gameManager.CurrentPhase < (int)FGameManager.Phase.Playing && Player.PreparationsComplete)
+            if (gameManager.CurrentPhase < FGameManager.Phase.Playing && Player.PreparationsComplete)
                 return;
 
             // Only one token may be in the zone at a time.

@@ -42,7 +42,7 @@ namespace Assets.Scripts.Game.Spaceship.Module
 			// goes on a bit past the visible area before it is removed.
 			if(!UnityHelper.Contains(screenManager.VisibleIngameRect, transform.position, -removalBorderOffset))
 			{
-				Destroy(gameObject.gameObject);
+				Destroy(gameObject);
 			}
 		}
 

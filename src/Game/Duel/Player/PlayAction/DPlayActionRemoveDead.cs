@@ -24,7 +24,7 @@ namespace Assets.Scripts.Game.Duel.Player.PlayAction
         public override void Start()
         {
             // Everything else waits for this callback; until then Update does nothing.
-            gameManager.AnimateTurnIndicatorToCenter(new TweenCallback(OnIndicatorReachedCenter));
+            gameManager.AnimateTurnIndicatorToCenter(OnIndicatorReachedCenter);
         }
 
         private void OnIndicatorReachedCenter()
