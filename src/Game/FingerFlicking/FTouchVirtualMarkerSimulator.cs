@@ -69,13 +69,13 @@ namespace Assets.Scripts.Game.FingerFlicking
 		/// Erstellt zwei gleichzeitige Objekte physische und UI, die verbunden werden sollen.
 		/// </summary>
 		/// <param name="touchPlayerZone"></param>
-		/// <param name="tokenIndex"></param>
+		/// <param name="markerId"></param>
 		/// <param name="position"></param>
-		public void CreateToken(FTouchPlayerZone touchPlayerZone, int tokenIndex, Vector3 position)
+		public void CreateToken(FTouchPlayerZone touchPlayerZone, int markerId, Vector3 position)
 		{
 			var touchTokenPhysical = InstantiatePrefab(touchTokenPhysicalPrefab, position, new Quaternion());
 			// VirtualMarkerObjectPhysical muss gleiche TuioObject sharen mit FTouchTokenPhysical.
-			touchTokenPhysical.GetComponent<VirtualMarkerPhysical>().Initialize(tokenIndex, this);
+			touchTokenPhysical.GetComponent<VirtualMarkerPhysical>().Initialize(markerId, this);
 
 			var touchTokenInteractive = InstantiatePrefab(touchTokenInteractivePrefab, position, new Quaternion());
 			// The interactive handle is created at the same position as the physical token, so the

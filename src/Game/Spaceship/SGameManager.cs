@@ -183,9 +183,9 @@ namespace Assets.Scripts.Game.Spaceship
 
 		private void CreateDragableSpaceshipPartEntity(SEntity entityPrefab, Vector2 position, float rotation)
 		{
-			var dragableSpaceships =
-				InstantiatePrefab(dragableSpaceshipPartEntityPrefab, (Vector3) position, Quaternion.Euler(0, 0, rotation));
-			dragableSpaceships.Initialize(entityPrefab);
+			var dragableSpaceshipPartEntity =
+				InstantiatePrefab(dragableSpaceshipPartEntityPrefab, position, Quaternion.Euler(0, 0, rotation));
+			dragableSpaceshipPartEntity.Initialize(entityPrefab);
 		}
 
 		#endregion
